@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using SollaLin.Core.Utils;
+using static SollaLin.Core.Utils;
 
 namespace SollaLin.Core
 {

@@ -58,6 +58,18 @@ namespace SollaLin.Core
             LogInternal("[warn] " + msg, args);
         }
 
+        public static void Lua(string msg, params object[] args)
+        {
+            Console.ForegroundColor = ConsoleColor.Cyan;
+            LogInternal("[lua] " + msg, args);
+        }
+
+        public static void Flush()
+        {
+            if (m_LogFile != null)
+                m_LogFile.Flush();
+        }
+
         public static void Error(string msg, params object[] args)
         {
             Console.ForegroundColor = ConsoleColor.White;

@@ -33,6 +33,7 @@ namespace SollaLin.Core
 					Graphics.GraphicsMgr.Start();
 					Game.Mgr.StartThread();
 					Running = true;
+					TaskMgr.AddTask(new TaskMgr.Task(Game.Scenery.Generation.Generator.TaskGenerateWorld));
 
 					Thread.CurrentThread.Priority = ThreadPriority.Normal;
 					// Polls until something sets Running to false; sleeps 100 ms only when Tick

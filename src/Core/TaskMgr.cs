@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace SollaLin.Core
@@ -19,9 +20,13 @@ namespace SollaLin.Core
 
         static volatile int m_TasksCount = 0;
 
+        static volatile int m_LUATasksCount = 0;
+
         static readonly Queue<Task> m_GLTasks = new Queue<Task>(50);
 
         static readonly Queue<Task> m_Tasks = new Queue<Task>(50);
+
+        static readonly Queue<Task> m_LUATasks = new Queue<Task>(50);
 
         #endregion
 
@@ -35,9 +40,10 @@ namespace SollaLin.Core
         {
             if (m_Tasks.Count > 0)
             {
-                m_TaskCurrent = m_Tasks.Dequeue();
+                lock (m_Tasks)
+                    m_TaskCurrent = m_Tasks.Dequeue();
                 m_TaskCurrent();
-                --m_TasksCount;
+                Interlocked.Decrement(ref m_TasksCount);
                 return true;
             }
             return false;
@@ -50,9 +56,27 @@ namespace SollaLin.Core
         {
             if (m_GLTasks.Count > 0)
             {
-                m_TaskCurrentGL = m_GLTasks.Dequeue();
+                lock (m_GLTasks)
+                    m_TaskCurrentGL = m_GLTasks.Dequeue();
                 m_TaskCurrentGL();
-                --m_GLTasksCount;
+                Interlocked.Decrement(ref m_GLTasksCount);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Same as Tick for the queue meant for the game thread, where Lua handlers run.
+        /// </summary>
+        public static bool TickLUA()
+        {
+            if (m_LUATasks.Count > 0)
+            {
+                Task t;
+                lock (m_LUATasks)
+                    t = m_LUATasks.Dequeue();
+                t();
+                Interlocked.Decrement(ref m_LUATasksCount);
                 return true;
             }
             return false;
@@ -60,21 +84,39 @@ namespace SollaLin.Core
 
         public static void AddTask(Task t)
         {
-            m_Tasks.Enqueue(t);
-            ++m_TasksCount;
+            lock (m_Tasks)
+                m_Tasks.Enqueue(t);
+            Interlocked.Increment(ref m_TasksCount);
         }
 
         public static void AddTaskGL(Task t)
         {
-            m_GLTasks.Enqueue(t);
-            ++m_GLTasksCount;
+            lock (m_GLTasks)
+                m_GLTasks.Enqueue(t);
+            Interlocked.Increment(ref m_GLTasksCount);
+        }
+
+        public static void AddTaskLUA(Task t)
+        {
+            lock (m_LUATasks)
+                m_LUATasks.Enqueue(t);
+            Interlocked.Increment(ref m_LUATasksCount);
+        }
+
+        /// <summary>
+        /// Waits until the rendering thread has run every queued GL task.
+        /// </summary>
+        public static void BlockGL()
+        {
+            while (m_GLTasksCount > 0)
+                Thread.Sleep(1);
         }
 
         public static string Status
         {
             get
             {
-                return "t(" + m_TasksCount + ") GLt(" + m_GLTasksCount + ") ";
+                return "t(" + m_TasksCount + ") GLt(" + m_GLTasksCount + ") LUAt(" + m_LUATasksCount + ") ";
             }
         }
 

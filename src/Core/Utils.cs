@@ -8,6 +8,16 @@ namespace SollaLin.Core
 
         public static double Ticks2Secs(long ticks) { return ticks / 10000d; }
 
+        static readonly System.Random m_Random = new System.Random();
+
+        /// <summary>
+        /// A random double from min up to max.
+        /// </summary>
+        public static double Random(double min, double max)
+        {
+            lock (m_Random)
+                return min + m_Random.NextDouble() * (max - min);
+        }
 
 
         #endregion
@@ -47,6 +57,8 @@ namespace SollaLin.Core
                 // Channels are averaged separately and truncated; empty input divides by zero.
                 return System.Drawing.Color.FromArgb(at / l, rt / l, gt / l, bt / l);
             }
+
+            public static float abs(float a) { return System.Math.Abs(a); }
 
             public static float sin(float a) { return (float)System.Math.Sin(a); }
 
@@ -92,6 +104,20 @@ namespace SollaLin.Core
 
             #endregion
 
+        }
+
+        public static class Arrays
+        {
+            /// <summary>
+            /// The items of the first array, then those of the second.
+            /// </summary>
+            public static T[] Join<T>(T[] first, T[] second)
+            {
+                T[] res = new T[first.Length + second.Length];
+                first.CopyTo(res, 0);
+                second.CopyTo(res, first.Length);
+                return res;
+            }
         }
 
         #endregion

@@ -182,6 +182,7 @@ namespace SollaLin.Game
             Log.Message("GameMgr.Start()");
 
             ContentMgr.ChangeMod("base");
+            ModelMgr.Init();
             ScriptMgr.Start();
 
             //Set up thread start

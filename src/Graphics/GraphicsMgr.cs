@@ -4,9 +4,11 @@ using System.Drawing;
 using System.Drawing.Text;
 using System.Windows.Forms;
 using SollaLin.Core;
-using SollaLin.Scenery;
+using SollaLin.Graphics.Rendering;
+using SollaLin.Graphics.Shaders;
 using OpenTK;
 using OpenTK.Graphics;
+using OpenTK.Graphics.OpenGL;
 using OpenTK.Input;
 
 namespace SollaLin.Graphics
@@ -59,6 +61,25 @@ namespace SollaLin.Graphics
             set { m_DebugString2 = value; }
         }
 
+        /// <summary>
+        /// The window's width over its height.
+        /// </summary>
+        public static float ASPECT
+        {
+            get { return (float)Width / (float)Height; }
+        }
+
+        /// <summary>
+        /// The supported GLSL version as read by ShaderProgram.GetVersion, e.g. 45 for "4.50".
+        /// </summary>
+        public static int GLSLVersion { get; private set; }
+
+        /// <summary>
+        /// A quad over the whole screen in 2D, texture coordinates (0,0) top left to (1,1) bottom
+        /// right.
+        /// </summary>
+        public static DisplayList ScreenQuad { get; private set; }
+
         public static void Start()
         {
             Log.Message("GraphicsMgr.Start()");
@@ -84,8 +105,7 @@ namespace SollaLin.Graphics
             TaskMgr.TickGL();
         }
 
-        static TextPrinter Text;
-        static Font DebugFont;
+        static TexFont Text;
 
         public static void SetupGL()
         {
@@ -93,6 +113,7 @@ namespace SollaLin.Graphics
             Log.Message("Vendor: {0}", GL.GetString(StringName.Vendor));
             Log.Message("Version: {0}", GL.GetString(StringName.Version));
             Log.Message("GLSL: {0}", GL.GetString(StringName.ShadingLanguageVersion));
+            GLSLVersion = ShaderProgram.GetVersion(GL.GetString(StringName.ShadingLanguageVersion));
 
             // One colour shared by the clear colour and the fog, so distant terrain fades into the
             // sky.
@@ -125,14 +146,56 @@ namespace SollaLin.Graphics
             // height gives an infinite ratio.
             Matrix4 projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, ((float)Width / (float)Height), NEAR_PLANE, FAR_PLANE);
             GL.LoadMatrix(ref projection);
-            Camera.Mode = CameraMode.FirstPerson;
-            Camera.Up = Vector3.UnitZ;
-            Camera.Eye = new Vector3(0.0f, 0.0f, 0.0f);
-            Camera.OrbitDistance = 1280.0f;
-            Text = new TextPrinter(TextQuality.High);
-            DebugFont = new Font(FontFamily.GenericSansSerif, 12);
+            GL.MatrixMode(MatrixMode.Modelview);
+
+            ScreenQuad = new DisplayList();
+            ScreenQuad.BeginBuffering();
+            GL.Begin(BeginMode.Quads);
+            GL.TexCoord2(0, 0);
+            GL.Vertex2(0, 0);
+            GL.TexCoord2(1, 0);
+            GL.Vertex2(Width, 0);
+            GL.TexCoord2(1, 1);
+            GL.Vertex2(Width, Height);
+            GL.TexCoord2(0, 1);
+            GL.Vertex2(0, Height);
+            GL.End();
+            ScreenQuad.EndBuffering();
+
+            Text = new TexFont("DejaVuSans", 0f);
             CheckError();
+            Game.Mgr.InitGL();
             CheckError();
+        }
+
+        /// <summary>
+        /// Pixel coordinates from the top left corner, no depth test, fog or culling.
+        /// </summary>
+        public static void SwitchTo2D()
+        {
+            GL.Disable(EnableCap.DepthTest);
+            GL.Disable(EnableCap.Fog);
+            GL.Disable(EnableCap.CullFace);
+            GL.MatrixMode(MatrixMode.Projection);
+            Matrix4 ortho = Matrix4.CreateOrthographicOffCenter(0, Width, Height, 0, -1, 1);
+            GL.LoadMatrix(ref ortho);
+            GL.MatrixMode(MatrixMode.Modelview);
+            GL.LoadIdentity();
+        }
+
+        /// <summary>
+        /// The perspective of SetupGL with depth test, fog and culling.
+        /// </summary>
+        public static void SwitchTo3D()
+        {
+            GL.Enable(EnableCap.DepthTest);
+            GL.Enable(EnableCap.Fog);
+            GL.Enable(EnableCap.CullFace);
+            GL.MatrixMode(MatrixMode.Projection);
+            Matrix4 projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, ASPECT, NEAR_PLANE, FAR_PLANE);
+            GL.LoadMatrix(ref projection);
+            GL.MatrixMode(MatrixMode.Modelview);
+            GL.LoadIdentity();
         }
 
         public static void Render(double total, double tick)
@@ -143,46 +206,23 @@ namespace SollaLin.Graphics
             // Running average weighted 99 to 1, so a single slow frame moves the value by only a
             // hundredth. A zero tick makes 1/tick infinite and keeps FPS infinite from then on.
             FPS = ((FPS * 99.0f) + (float)(1.0 / tick)) / 100.0f;
-            GL.MatrixMode(MatrixMode.Modelview);
-            Matrix4 view = Camera.GetMatrix();
-            GL.LoadMatrix(ref view);
             CheckError();
-            if (WorldMgr.World != null)
-            {
-                WorldMgr.Render(total, tick);
-                CheckError();
-            }
-            GL.MatrixMode(MatrixMode.Modelview);
-            // The overlay is drawn with the modelview reset; each Translate below moves 16 units
-            // down for the next text line.
-            GL.LoadIdentity();
+            Game.Mgr.Render(total, tick);
+            CheckError();
+            // The overlay is drawn in 2D over the scene; each line is 16 pixels below the last.
+            SwitchTo2D();
             Text.Begin();
             if (Settings.Current.M_DebugOutput)
             {
-                GL.LoadIdentity();
-                GL.Translate(12.0f, 12.0f, 0.0f);
-                Text.Print(Engine.TimeString, DebugFont, Color.White);
-
-                GL.Translate(0.0f, 16.0f, 0.0f);
-                Text.Print(String.Format("FPS: {0:D3}", (int)FPS), DebugFont, Color.White);
-
-                GL.Translate(0.0f, 16.0f, 0.0f);
-                Text.Print("[1]-[3] Fill modes; [Q][W][E] Camera modes; [Up][Down] Move Camera", DebugFont, Color.Yellow);
-
-                GL.Translate(0.0f, 16.0f, 0.0f);
-                Text.Print("[Esc] to quit", DebugFont, Color.Yellow);
-
-                GL.Translate(0.0f, 16.0f, 0.0f);
-                Text.Print(DebugString, DebugFont, Color.Red);
-
-                GL.Translate(0.0f, 16.0f, 0.0f);
-                Text.Print(DebugString2, DebugFont, Color.Red);
+                Text.Draw(12.0f, 12.0f, Color.White, Engine.TimeString);
+                Text.Draw(12.0f, 28.0f, Color.White, String.Format("FPS: {0:D3}", (int)FPS));
+                Text.Draw(12.0f, 44.0f, Color.Yellow, "[1]-[3] Fill modes; [Q][W][E] Camera modes; [Up][Down] Move Camera");
+                Text.Draw(12.0f, 60.0f, Color.Yellow, "[Esc] to quit");
+                Text.Draw(12.0f, 76.0f, Color.Red, DebugString);
+                Text.Draw(12.0f, 92.0f, Color.Red, DebugString2);
             }
-            GL.LoadIdentity();
             // Draws an "x" at the mouse position in place of the hidden system cursor.
-            GL.Translate((float)Window.Instance.Mouse.X, (float)Window.Instance.Mouse.Y, 0.0f);
-            Text.Print("x", DebugFont, Color.White);
-
+            Text.Draw((float)Window.Instance.Mouse.X, (float)Window.Instance.Mouse.Y, Color.White, "x");
             Text.End();
         }
 

@@ -4,9 +4,11 @@ using System.Windows.Forms;
 
 using OpenTK;
 using OpenTK.Graphics;
+using OpenTK.Graphics.OpenGL;
 using OpenTK.Input;
 
 using SollaLin.Core;
+using SollaLin.Graphics.Geometry;
 
 namespace SollaLin.Graphics
 {
@@ -29,8 +31,10 @@ namespace SollaLin.Graphics
                 LastTick = Engine.Ticks;
                 Instance = new Window();
                 Instance.VSync = Settings.Current.G_VSync ? VSyncMode.On : VSyncMode.Off;
-                // Run blocks until the window closes; 50 is the update rate per second.
-                Instance.Run(50);
+                // Run blocks until the window closes; 50 is the update rate per second, G_FPS the
+                // target frame rate.
+                Instance.Run(50, Settings.Current.G_FPS);
+                Instance.Dispose();
                 // Closing the window ends the program as a whole.
                 Program.Running = false;
                 Log.Message("Window Worker stopped");
@@ -63,10 +67,10 @@ namespace SollaLin.Graphics
             this.WindowBorder = WindowBorder.Fixed;
         }
 
-        public override void OnLoad(EventArgs e)
+        protected override void OnLoad(EventArgs e)
         {
             // Exits the whole process when OpenGL 1.5 is missing, since nothing else can render.
-            if (!GL.SupportsExtension("VERSION_1_5"))
+            if (new Version(GL.GetString(StringName.Version).Split(' ')[0]) < new Version(1, 5))
             {
                 System.Windows.Forms.MessageBox.Show("You need at least OpenGL 1.5!","OpenGL Error",
                     MessageBoxButtons.OK,MessageBoxIcon.Error);
@@ -77,6 +81,7 @@ namespace SollaLin.Graphics
             {
                 this.Title = Window.TITLE;
                 GraphicsMgr.SetupGL();
+                InputMgr.Start(this);
                 // Input events
                 Keyboard.KeyDown += KeyPressed;
                 // With repeat on, a held key raises KeyDown again, re-applying its camera mode.
@@ -84,18 +89,24 @@ namespace SollaLin.Graphics
             }
         }
 
-        void KeyPressed(KeyboardDevice sender, Key key)
+        void KeyPressed(object sender, KeyboardKeyEventArgs e)
         {
+            Key key = e.Key;
             if (key == Key.Escape || key == Key.Enter) Exit();
-            // Q sets a fixed camera placed at (768, 768, 768), looking at (0, 0, -256).
-            if (key == Key.Q) { Camera.Mode = CameraMode.Fixed; Camera.Target = new Vector3(0, 0, -256f); Camera.Eye = new Vector3(3f*256, 3f*256, 3f*256); }
-            if (key == Key.W) { Camera.Mode = CameraMode.Orbit; }
-            if (key == Key.E) { Camera.Mode = CameraMode.FirstPerson; } 
+            lock (Camera.Sync)
+            {
+                Camera camera = Camera.I;
+                // Q sets a fixed camera placed at (768, 768, 768), looking at (0, 0, -256).
+                if (key == Key.Q) { camera.Mode = CameraMode.Fixed; camera.Target = new Vector3(0, 0, -256f); camera.Eye = new Vector3(3f*256, 3f*256, 3f*256); }
+                if (key == Key.W) { camera.Mode = CameraMode.Orbit; }
+                if (key == Key.E) { camera.Mode = CameraMode.FirstPerson; }
+                Camera.I = camera;
+            }
         }
 
-        public override void OnUnload(EventArgs e)
+        protected override void OnUnload(EventArgs e)
         {
-            Cursor.Show();
+            System.Windows.Forms.Cursor.Show();
         }
 
         protected override void OnUpdateFrame(FrameEventArgs e)
@@ -103,36 +114,21 @@ namespace SollaLin.Graphics
             GraphicsMgr.ProcessMessages();
             if (Focused)
             {
-                //Camera Mgmt
-                Int32 x=Width,y=Height; //Screen Width, Height
-                System.Drawing.Point p = Cursor.Position;                
-                // Cursor position is in screen coordinates, so the window centre is offset by the
-                // window location.
-                Int32 hx=Width / 2 + Location.X, hy=Height / 2 + Location.Y;
-                if (p.X != hx || p.Y != hy) Cursor.Position = new System.Drawing.Point(hx, hy);
-                
-                // The mouse delta is measured from the centre the cursor was warped to last frame.
-                float dx = p.X-hx, dy = p.Y-hy; // Mouse Delta
-                
-                //Eye
-                Camera.Rotation += dx/x * 2 * MathHelper.Pi;
-                // Pitch is clamped just short of ±π/2 so the view direction never becomes parallel
-                // to the up axis.
-                Camera.Yaw = (float)Math.Min(Math.PI/2-0.01,Math.Max(-(Math.PI/2-0.01),Camera.Yaw + dy/y*MathHelper.Pi));
-                
-                             
-                
-                Cursor.Position = new System.Drawing.Point(Width / 2 + Location.X, Height / 2 + Location.Y);
                 if (Keyboard[Key.Up] || Keyboard[Key.Down])
                 {
-                    // Moves eye and target by the same step, so the view direction is kept; each
-                    // frame moves 64 units along it.
-                    Vector3 d = Camera.Target-Camera.Eye;
-                    d.NormalizeFast();
-                    d *= 64f;
-                    if (Keyboard[Key.Down]) d *= -1;
-                    Camera.Eye += d;
-                    Camera.Target += d;
+                    lock (Camera.Sync)
+                    {
+                        // Moves eye and target by the same step, so the view direction is kept;
+                        // each frame moves 64 units along it.
+                        Camera camera = Camera.I;
+                        Vector3 d = camera.Target-camera.Eye;
+                        d.NormalizeFast();
+                        d *= 64f;
+                        if (Keyboard[Key.Down]) d *= -1;
+                        camera.Eye += d;
+                        camera.Target += d;
+                        Camera.I = camera;
+                    }
                 }
             }                                                                 
         }

@@ -1,6 +1,5 @@
 using SollaLin.Graphics.Rendering;
 using SollaLin.Graphics.Models;
-using SollaLin.Graphics.Categories;
 using SollaLin.Core;
 using OpenTK;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using PixelFormat = System.Drawing.Imaging.PixelFormat;
 using OpenTK.Graphics.OpenGL;
 
 using SollaLin.Core;
@@ -417,17 +418,18 @@ namespace SollaLin.Game.Scenery
             var shiftX = x - left;
             var shiftY = y - top;
 
-            // Quads are emitted only for vertices that have a right and a lower neighbour. Indices
+            // Quads are emitted only for vertices that have a right and a lower neighbour, as two
+            // triangles wound clockwise seen from above (GraphicsMgr's front face). Indices
             // are ushort, so vWidth*vHeight must stay within 65536. At scale 1 that is 131*131.
             if (shiftY < scHeight && shiftX < scWidth)
             {
               mb.AddI((ushort) ((shiftX) + (shiftY)*vWidth));
-              mb.AddI((ushort) ((shiftX + 1) + (shiftY)*vWidth));
               mb.AddI((ushort) ((shiftX) + ((shiftY + 1))*vWidth));
+              mb.AddI((ushort) ((shiftX + 1) + (shiftY)*vWidth));
 
               mb.AddI((ushort) ((shiftX) + ((shiftY + 1))*vWidth));
-              mb.AddI((ushort) ((shiftX + 1) + (shiftY)*vWidth));
               mb.AddI((ushort) ((shiftX + 1) + ((shiftY + 1))*vWidth));
+              mb.AddI((ushort) ((shiftX + 1) + (shiftY)*vWidth));
             }
           }
         }

@@ -124,8 +124,8 @@ namespace SollaLin.Game.Scenery
             int y1 = GetHeight(ix + 0, iy + 1);
             int x1 = GetHeight(ix + 1, iy + 0);
             // The tile is split into two triangles, and the heights at three corners are blended
-            // by the fraction.
-            if (y > 1f - allx)
+            // by the fraction: the lower corner's triangle below the diagonal, the upper above.
+            if (ally < 1f - allx)
             {
                 int a = GetHeight(ix, iy);
                 return a + allx * (x1 - a) + ally * (y1 - a);

@@ -107,8 +107,9 @@ namespace SollaLin.Graphics.Rendering
 			if ( Handle <= 0 )
 				return;
 
-			GL.Enable( EnableCap.Texture2D );
+			// The unit is made active first, so texturing is enabled on the unit that is bound.
 			GL.ActiveTexture( Unit );
+			GL.Enable( EnableCap.Texture2D );
 			GL.BindTexture( TextureTarget.Texture2D, Handle );
 		}
 		public void End() {

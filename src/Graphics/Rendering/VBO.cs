@@ -17,6 +17,11 @@ namespace SollaLin.Graphics.Rendering
                Vector3[] normals,
                bool dynamic)
     {
+      // GL calls without a current context do nothing instead of failing, so a caller off the
+      // GL thread is told here (ModelMgr hands such a load to the GL thread).
+      if (OpenTK.Graphics.GraphicsContext.CurrentContext == null)
+        throw new OpenTK.Graphics.GraphicsContextMissingException();
+
       m_Bound = false;
       m_VertexType = vertexType;
 

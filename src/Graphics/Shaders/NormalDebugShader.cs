@@ -1,11 +1,12 @@
 using OpenTK.Graphics;
+using OpenTK.Graphics.OpenGL;
 
 namespace SollaLin.Graphics.Shaders
 {
     public class NormalDebugShader : ShaderProgram
     {
         public NormalDebugShader()
-            : base(BuildShaders("NormalDebug.glsl"))
+            : base(Shader.BuildShaders("NormalDebug"))
         { }
 
         /// <summary>

@@ -75,7 +75,7 @@ namespace SollaLin.Graphics.Shaders
 
             // check error
             int result = 0;
-            GL.GetProgram(Handle, ProgramParameter.LinkStatus, ref result);
+            GL.GetProgram(Handle, GetProgramParameterName.LinkStatus, out result);
             var info = GL.GetProgramInfoLog(Handle);
 
             // A link status other than 1 (GL true) throws with the GL info log.

@@ -7,7 +7,7 @@ namespace SollaLin.Graphics.Shaders
     public class TerrainShader : ShaderProgram
     {
         public TerrainShader()
-            : base(BuildShaders("Terrain.glsl"))
+            : base(Shader.BuildShaders("Terrain"))
         { }
 
         /// <summary>

@@ -1,5 +1,5 @@
 using SollaLin.Core;
-using SollaLin.Core.Utils;
+using static SollaLin.Core.Utils;
 using Math = System.Math;
 
 namespace SollaLin.Game.Scenery.Generation.Stages

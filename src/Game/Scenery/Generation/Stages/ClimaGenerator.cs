@@ -1,4 +1,4 @@
-namespace SollaLin.Scenery.Generation.Stages
+namespace SollaLin.Game.Scenery.Generation.Stages
 {
         /// <summary>
         /// Generate currently leaves the world unchanged.
