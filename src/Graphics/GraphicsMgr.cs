@@ -98,6 +98,7 @@ namespace SollaLin.Graphics
             // Gives the window thread time to close before the display resolution is restored.
             System.Threading.Thread.Sleep(500);
             DisplayDevice.Default.RestoreResolution();
+            OpenTK.Toolkit.Init().Dispose();
         }
 
         public static void ProcessMessages()

@@ -34,7 +34,6 @@ namespace SollaLin.Graphics
                 // Run blocks until the window closes; 50 is the update rate per second, G_FPS the
                 // target frame rate.
                 Instance.Run(50, Settings.Current.G_FPS);
-                Instance.Dispose();
                 // Closing the window ends the program as a whole.
                 Program.Running = false;
                 Log.Message("Window Worker stopped");

@@ -30,6 +30,8 @@ namespace LuaInterface
 
 		public Lua()
 		{
+			// Strings cross as UTF-8, so characters such as 'ß' and '§' reach the scripts.
+			m_Lua.State.Encoding = System.Text.Encoding.UTF8;
 			m_Lua.DebugHook += ( sender, e ) =>
 			{
 				if( DebugHook != null )

@@ -12,6 +12,7 @@ using Xunit;
 
 namespace SollaLin.Tests
 {
+    [Collection("Engine")]
     public class CoreTests
     {
         public CoreTests()

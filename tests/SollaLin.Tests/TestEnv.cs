@@ -17,6 +17,19 @@ using Xunit;
 namespace SollaLin.Tests
 {
     /// <summary>
+    /// All tests share the engine; once they have run, the game is stopped as Program.Main stops
+    /// it, so that the test run can end.
+    /// </summary>
+    [CollectionDefinition("Engine")]
+    public class EngineCollection : ICollectionFixture<EngineCollection>, IDisposable
+    {
+        public void Dispose()
+        {
+            TestEnv.Stop();
+        }
+    }
+
+    /// <summary>
     /// Starts the parts of the program the way Program.Main does, once for all tests.
     /// </summary>
     static class TestEnv
@@ -24,7 +37,7 @@ namespace SollaLin.Tests
         static bool m_Engine, m_Game;
         static World m_World;
 
-        public static string Dir { get { return AppDomain.CurrentDomain.BaseDirectory; } }
+        public static string Dir { get { return Path.GetDirectoryName(typeof(TestEnv).Assembly.Location); } }
 
         /// <summary>
         /// Log and settings; the content folders are those beside the tests.
@@ -56,6 +69,13 @@ namespace SollaLin.Tests
             SollaLin.Game.Mgr.StartThread();
             GL(() => { });
             m_Game = true;
+        }
+
+        public static void Stop()
+        {
+            if (!m_Game) return;
+            SollaLin.Game.Mgr.StopThread();
+            GraphicsMgr.Stop();
         }
 
         /// <summary>

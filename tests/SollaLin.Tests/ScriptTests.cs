@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+
+using SollaLin.Core;
+using SollaLin.Scripting;
+
+using Xunit;
+
+namespace SollaLin.Tests
+{
+    [Collection("Engine")]
+    public class ScriptTests
+    {
+        public ScriptTests()
+        {
+            TestEnv.World();
+        }
+
+        internal static void Script(string name, string code)
+        {
+            ScriptMgr.LoadScript(name, new MemoryStream(Encoding.UTF8.GetBytes(code)));
+        }
+
+        internal static object Global(string name)
+        {
+            return ScriptMgr.Interface[name];
+        }
+
+        // J8: a script calls the engine functions; its game hook ticks on the game thread until
+        // it is unhooked.
+        [Fact]
+        public void ScriptsCallEngineFunctionsAndHookTheGame()
+        {
+            Script("engine.lua", @"
+                code('fromCode = 6 * 7')
+                pressed = KeyState(Key.F12)
+                ticks = 0
+                hook = HookGame(function(total, tick) ticks = ticks + 1 end)");
+
+            Assert.Equal(42.0, Convert.ToDouble(Global("fromCode")));
+            Assert.Equal(false, Global("pressed"));
+            Assert.True(TestEnv.Wait(() => Convert.ToDouble(Global("ticks")) > 3));
+
+            ScriptMgr.RunCode("UnhookGame(hook)");
+            Thread.Sleep(100);
+            double ticks = Convert.ToDouble(Global("ticks"));
+            Thread.Sleep(200);
+            Assert.Equal(ticks, Convert.ToDouble(Global("ticks")));
+        }
+
+        [Fact]
+        public void FailingScriptIsLoggedAndOthersStillRun()
+        {
+            TestEnv.ClosingErrorBoxes(() => Script("broken.lua", "this is not lua"));
+            Script("after.lua", "after = true");
+
+            Assert.Equal(true, Global("after"));
+        }
+
+        [Fact]
+        public void CommandsAreListedAndDescribed()
+        {
+            var commands = ScriptMgr.GetCommands().ToList();
+            foreach (string name in new[] { "code", "KeyState", "HookKeys", "UnhookKeys", "HookGame", "UnhookGame", "spawn", "relocate", "static", "dynamic", "player", "hookTick", "model" })
+                Assert.Contains(name, commands);
+            Assert.Equal("code(string code) - Run Code", ScriptMgr.GetDescription("code"));
+            Assert.Equal("Unknown command: nope", ScriptMgr.GetDescription("nope"));
+        }
+
+        // J8: key events reach the Lua handlers on the game thread: all shared handlers, or only
+        // the exclusive one while it is hooked; characters follow the German layout.
+        [Fact]
+        public void KeysReachSharedOrExclusiveHandlers()
+        {
+            Script("keys.lua", @"
+                typed = ''
+                only = ''
+                shared = HookKeys(function(k, c, pressed) if pressed then typed = typed .. c end end, false)");
+            try
+            {
+                TestEnv.Xdo("key a");
+                Assert.True(TestEnv.Wait(() => (string)Global("typed") == "a"));
+                TestEnv.Xdo("keydown Shift_L");
+                Thread.Sleep(200);
+                TestEnv.Run("xdotool", "key 3");
+                Thread.Sleep(200);
+                TestEnv.Run("xdotool", "keyup Shift_L");
+                Assert.True(TestEnv.Wait(() => ((string)Global("typed")).EndsWith("§")), (string)Global("typed"));
+
+                ScriptMgr.RunCode("exclusive = HookKeys(function(k, c, pressed) if pressed then only = only .. c end end, true)");
+                string before = (string)Global("typed");
+                TestEnv.Xdo("key b");
+                Assert.True(TestEnv.Wait(() => (string)Global("only") == "b"));
+                Assert.Equal(before, (string)Global("typed"));
+
+                ScriptMgr.RunCode("UnhookKeys(exclusive)");
+                TestEnv.Xdo("key c");
+                Assert.True(TestEnv.Wait(() => ((string)Global("typed")).EndsWith("c")));
+                Assert.Equal("b", (string)Global("only"));
+            }
+            finally
+            {
+                ScriptMgr.RunCode("UnhookKeys(shared)");
+                InputMgr.KeyChangedExclusive = null;
+            }
+        }
+    }
+}
