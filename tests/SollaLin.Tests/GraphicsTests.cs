@@ -99,7 +99,9 @@ namespace SollaLin.Tests
             SetCamera(CameraMode.FirstPerson, new Vector3(0, 0, 32767.5f), 0);
             try
             {
-                Assert.True(CountWhite(RenderFrame(), 12, 28, 60, 14) > 10);
+                // Glyphs, not filled boxes: the FPS line is partly white.
+                int white = CountWhite(RenderFrame(), 12, 28, 60, 14);
+                Assert.InRange(white, 10, 60 * 14 / 2);
                 Settings.Current.M_DebugOutput = false;
                 Assert.Equal(0, CountWhite(RenderFrame(), 12, 28, 60, 14));
             }
@@ -123,7 +125,8 @@ namespace SollaLin.Tests
                 Color up = RenderFrame().GetPixel(320, 240);
 
                 Assert.True(up.B > 200 && up.B > up.R, "sky: " + up);
-                Assert.False(down.B > 200 && down.B > down.R, "terrain: " + down);
+                // Grass, sand or rock; neither sky nor water, which are blue.
+                Assert.True(down.B <= down.G && down.B <= down.R + 10, "terrain: " + down);
             }
             finally
             {
@@ -157,7 +160,8 @@ namespace SollaLin.Tests
             }
         }
 
-        // J7: holding the left button turns the view, W flies along it, Q/E switch the modes.
+        // J7: holding the left button turns the view, D strafes, Up moves along the view, Q/E switch
+        // the modes.
         [Fact]
         public void MouseAndKeysMoveTheCamera()
         {
@@ -181,6 +185,14 @@ namespace SollaLin.Tests
             Thread.Sleep(500);
             TestEnv.Run("xdotool", "keyup d");
             Assert.True((Camera.I.Eye.Xy - eye.Xy).Length > 500, "moved to " + Camera.I.Eye);
+
+            eye = Camera.I.Eye;
+            Vector3 view = Camera.I.Direction;
+            TestEnv.Xdo("keydown Up");
+            Thread.Sleep(300);
+            TestEnv.Run("xdotool", "keyup Up");
+            Vector3 moved = Camera.I.Eye - eye;
+            Assert.True(moved.Length > 64 && Vector3.Dot(moved.Normalized(), view) > 0.99f, "moved by " + moved);
 
             TestEnv.Xdo("key q");
             Assert.True(TestEnv.Wait(() => Camera.I.Mode == CameraMode.Fixed));
