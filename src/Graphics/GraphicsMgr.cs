@@ -98,6 +98,8 @@ namespace SollaLin.Graphics
             // Gives the window thread time to close before the display resolution is restored.
             System.Threading.Thread.Sleep(500);
             DisplayDevice.Default.RestoreResolution();
+            // Ends OpenTK's input thread; left running, it keeps Mono from exiting the process
+            // once a mouse button has been pressed in the window.
             OpenTK.Toolkit.Init().Dispose();
         }
 
