@@ -147,12 +147,12 @@ namespace SollaLin.Tests
                 SetCamera(CameraMode.FirstPerson, eye, 0);
                 RenderFrame();
                 Assert.Equal(ground + 512f, Camera.I.Eye.Z, 1);
-                Assert.Contains("[None]", GraphicsMgr.DebugString2);
+                Assert.Contains("[None]", FrameDebug);
 
                 SetCamera(CameraMode.Fixed, eye, 0);
                 RenderFrame();
                 Assert.Equal(0f, Camera.I.Eye.Z);
-                Assert.Contains("[Underwater]", GraphicsMgr.DebugString2);
+                Assert.Contains("[Underwater]", FrameDebug);
             }
             finally
             {
@@ -272,6 +272,11 @@ namespace SollaLin.Tests
         }
 
         /// <summary>
+        /// GraphicsMgr.DebugString2 as the last frame of RenderFrame left it.
+        /// </summary>
+        static string FrameDebug;
+
+        /// <summary>
         /// Draws a frame the way the window does and reads it back.
         /// </summary>
         internal static Bitmap RenderFrame()
@@ -280,6 +285,7 @@ namespace SollaLin.Tests
             TestEnv.GL(() =>
             {
                 GraphicsMgr.Render(Utils.Ticks2Secs(Engine.Ticks), 0.02);
+                FrameDebug = GraphicsMgr.DebugString2;
                 var pixels = new byte[640 * 480 * 4];
                 GL.ReadPixels(0, 0, 640, 480, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
                 bmp = new Bitmap(640, 480);

@@ -166,9 +166,16 @@ namespace SollaLin.Tests
             {
                 while (!done)
                 {
-                    foreach (Form f in Application.OpenForms)
-                        if (f.Text == "80% - Error")
-                            f.BeginInvoke(new Action(f.Close));
+                    try
+                    {
+                        foreach (Form f in Application.OpenForms)
+                            if (f.Text == "80% - Error")
+                                f.BeginInvoke(new Action(f.Close));
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The box's thread changed the list meanwhile; look again.
+                    }
                     Thread.Sleep(50);
                 }
             });
