@@ -49,12 +49,14 @@ namespace SollaLin.Core
 			// directly inside the window's event.
 			m_Keyboard.KeyUp += delegate( object o, KeyboardKeyEventArgs k )
 			{
-				TaskMgr.AddTaskLUA(delegate { OnKeyChanged( k.Key, false ); });
+				Key key = k.Key;
+				TaskMgr.AddTaskLUA(delegate { OnKeyChanged( key, false ); });
 			};
 			
 			m_Keyboard.KeyDown += delegate( object o, KeyboardKeyEventArgs k )
 			{
-				TaskMgr.AddTaskLUA(delegate { OnKeyChanged( k.Key, true ); });
+				Key key = k.Key;
+				TaskMgr.AddTaskLUA(delegate { OnKeyChanged( key, true ); });
 			};
 		}
 

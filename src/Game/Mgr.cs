@@ -59,9 +59,9 @@ namespace SollaLin.Game
         {
             Log.Message("Loading world '{0}'", w);
 
+            ScriptMgr.Interface["_SPACE"] = w.Space;
             World = w; //Just save the reference
             Submap.LoadWorld(w); //Invalidate Submap cache
-            ScriptMgr.Interface["_SPACE"] = w.Space;
         }
 
         /// <summary>

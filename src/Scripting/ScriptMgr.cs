@@ -53,7 +53,7 @@ namespace SollaLin.Scripting
 			}
 			catch( LuaException e )
 			{
-				Log.Error( e.Message );
+				Log.Error( "{0}", e.Message );
 			}
 		}
 		
@@ -84,7 +84,7 @@ namespace SollaLin.Scripting
 			}
 			catch( LuaException e )
 			{
-				Log.Error( e.Message );
+				Log.Error( "{0}", e.Message );
 			}
 		}
 		#endregion

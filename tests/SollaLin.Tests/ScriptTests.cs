@@ -6,6 +6,9 @@ using System.Threading;
 using System.Windows.Forms;
 
 using SollaLin.Core;
+using SollaLin.Game;
+using SollaLin.Game.Scenery;
+using SollaLin.Game.Scenery.Generation;
 using SollaLin.Scripting;
 
 using Xunit;
@@ -52,13 +55,41 @@ namespace SollaLin.Tests
             Assert.Equal(ticks, Convert.ToDouble(Global("ticks")));
         }
 
+        // Lua's message holds braces, which must not be read as a format string.
         [Fact]
         public void FailingScriptIsLoggedAndOthersStillRun()
         {
-            TestEnv.ClosingErrorBoxes(() => Script("broken.lua", "this is not lua"));
+            TestEnv.ClosingErrorBoxes(() => Script("broken.lua", "t = { 1, 2"));
             Script("after.lua", "after = true");
 
             Assert.Equal(true, Global("after"));
+        }
+
+        // The island's first tick already finds _SPACE set, as scripts place objects from there.
+        // A load leaves room for a tick or none, so it is watched over several loads.
+        [Fact]
+        public void GameHookSeesSpaceOnItsFirstTick()
+        {
+            World world = new Generator { Size = 2 }.Generate(77);
+            Action<World> load = w => { TaskMgr.AddTask(() => Mgr.Load(w)); TestEnv.RunTasks(); };
+            bool unset = false;
+            Mgr.TickDelegate hook = (total, tick) => unset |= Mgr.World == world && Global("_SPACE") == null;
+            Mgr.HookGame(hook);
+            try
+            {
+                for (int i = 0; i < 8 && !unset; i++)
+                {
+                    ScriptMgr.Interface["_SPACE"] = null;
+                    load(world);
+                    Thread.Sleep(20);
+                    load(TestEnv.World());
+                }
+                Assert.False(unset);
+            }
+            finally
+            {
+                Mgr.UnhookGame(hook);
+            }
         }
 
         [Fact]
@@ -106,6 +137,25 @@ namespace SollaLin.Tests
             {
                 ScriptMgr.RunCode("UnhookKeys(shared)");
                 InputMgr.KeyChangedExclusive = null;
+            }
+        }
+
+        // OpenTK hands every key event the same arguments object: each key is read as it comes.
+        [Fact]
+        public void KeysInOneBurstArriveInOrder()
+        {
+            Script("burst.lua", @"
+                burst = ''
+                burstHook = HookKeys(function(k, c, pressed) if pressed then burst = burst .. c end end, false)");
+            try
+            {
+                TestEnv.Xdo("key --delay 0 a b c");
+                Assert.True(TestEnv.Wait(() => ((string)Global("burst")).Length == 3), (string)Global("burst"));
+                Assert.Equal("abc", Global("burst"));
+            }
+            finally
+            {
+                ScriptMgr.RunCode("UnhookKeys(burstHook)");
             }
         }
     }
