@@ -72,7 +72,7 @@ namespace SollaLin.Tests
             Assert.True(InView(rock, new Vector3(100, -3000, rock.Position.Z + 500)));
             Assert.True(InView(mover, new Vector3(-3000, -3000, mover.Position.Z + 500)));
 
-            ScriptMgr.RunCode("mover.Position = Vector3(6000, -6000, 0) relocate(mover)");
+            ScriptTests.Code("mover.Position = Vector3(6000, -6000, 0) relocate(mover)");
             TestEnv.RunTasks();
             Assert.False(InView(mover, new Vector3(-3000, -3000, mover.Position.Z + 500)));
             Assert.True(InView(mover, new Vector3(6000, -9000, mover.Position.Z + 500)));

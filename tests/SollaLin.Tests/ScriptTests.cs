@@ -23,14 +23,20 @@ namespace SollaLin.Tests
             TestEnv.World();
         }
 
+        // Lua is used on the game thread alone, as the program uses it once the game runs.
         internal static void Script(string name, string code)
         {
-            ScriptMgr.LoadScript(name, new MemoryStream(Encoding.UTF8.GetBytes(code)));
+            TestEnv.Lua(() => { ScriptMgr.LoadScript(name, new MemoryStream(Encoding.UTF8.GetBytes(code))); return 0; });
+        }
+
+        internal static void Code(string code)
+        {
+            TestEnv.Lua(() => { ScriptMgr.RunCode(code); return 0; });
         }
 
         internal static object Global(string name)
         {
-            return ScriptMgr.Interface[name];
+            return TestEnv.Lua(() => ScriptMgr.Interface[name]);
         }
 
         // J8: a script calls the engine functions; its game hook ticks on the game thread until
@@ -48,7 +54,7 @@ namespace SollaLin.Tests
             Assert.Equal(false, Global("pressed"));
             Assert.True(TestEnv.Wait(() => Convert.ToDouble(Global("ticks")) > 3));
 
-            ScriptMgr.RunCode("UnhookGame(hook)");
+            Code("UnhookGame(hook)");
             Thread.Sleep(100);
             double ticks = Convert.ToDouble(Global("ticks"));
             Thread.Sleep(200);
@@ -72,16 +78,22 @@ namespace SollaLin.Tests
         {
             World world = new Generator { Size = 2 }.Generate(77);
             Action<World> load = w => { TaskMgr.AddTask(() => Mgr.Load(w)); TestEnv.RunTasks(); };
-            bool unset = false;
-            Mgr.TickDelegate hook = (total, tick) => unset |= Mgr.World == world && Global("_SPACE") == null;
+            bool unset = false, looked = false;
+            Mgr.TickDelegate hook = (total, tick) =>
+            {
+                if (Mgr.World != world || looked) return;
+                unset |= ScriptMgr.Interface["_SPACE"] == null;
+                looked = true;
+            };
             Mgr.HookGame(hook);
             try
             {
                 for (int i = 0; i < 8 && !unset; i++)
                 {
-                    ScriptMgr.Interface["_SPACE"] = null;
+                    looked = false;
+                    TestEnv.Lua(() => ScriptMgr.Interface["_SPACE"] = null);
                     load(world);
-                    Thread.Sleep(20);
+                    Assert.True(TestEnv.Wait(() => looked));
                     load(TestEnv.World());
                 }
                 Assert.False(unset);
@@ -122,20 +134,20 @@ namespace SollaLin.Tests
                 TestEnv.Run("xdotool", "keyup Shift_L");
                 Assert.True(TestEnv.Wait(() => ((string)Global("typed")).EndsWith("§")), (string)Global("typed"));
 
-                ScriptMgr.RunCode("exclusive = HookKeys(function(k, c, pressed) if pressed then only = only .. c end end, true)");
+                Code("exclusive = HookKeys(function(k, c, pressed) if pressed then only = only .. c end end, true)");
                 string before = (string)Global("typed");
                 TestEnv.Xdo("key b");
                 Assert.True(TestEnv.Wait(() => (string)Global("only") == "b"));
                 Assert.Equal(before, (string)Global("typed"));
 
-                ScriptMgr.RunCode("UnhookKeys(exclusive)");
+                Code("UnhookKeys(exclusive)");
                 TestEnv.Xdo("key c");
                 Assert.True(TestEnv.Wait(() => ((string)Global("typed")).EndsWith("c")));
                 Assert.Equal("b", (string)Global("only"));
             }
             finally
             {
-                ScriptMgr.RunCode("UnhookKeys(shared)");
+                Code("UnhookKeys(shared)");
                 InputMgr.KeyChangedExclusive = null;
             }
         }
@@ -155,7 +167,7 @@ namespace SollaLin.Tests
             }
             finally
             {
-                ScriptMgr.RunCode("UnhookKeys(burstHook)");
+                Code("UnhookKeys(burstHook)");
             }
         }
     }

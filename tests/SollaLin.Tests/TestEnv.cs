@@ -105,6 +105,20 @@ namespace SollaLin.Tests
         }
 
         /// <summary>
+        /// Runs f on the game thread, which runs Lua while the game is on, and waits for it.
+        /// </summary>
+        public static T Lua<T>(Func<T> f)
+        {
+            T result = default(T);
+            Exception error = null;
+            var done = new ManualResetEvent(false);
+            TaskMgr.AddTaskLUA(() => { try { result = f(); } catch (Exception e) { error = e; } done.Set(); });
+            Assert.True(done.WaitOne(60000), "the game thread did not run the Lua task");
+            if (error != null) throw new Exception("Lua task failed: " + error.Message, error);
+            return result;
+        }
+
+        /// <summary>
         /// Runs the main thread's queue, as Program.Main's loop does, and waits for the GL queue.
         /// </summary>
         public static void RunTasks()

@@ -78,7 +78,7 @@ namespace SollaLin.Tests
             World w = TestEnv.World();
 
             Assert.Same(w, Mgr.World);
-            Assert.Equal((double)w.Space, Convert.ToDouble(ScriptMgr.Interface["_SPACE"]));
+            Assert.Equal((double)w.Space, Convert.ToDouble(ScriptTests.Global("_SPACE")));
             Assert.Equal(2, Submap.SubmapCount);
             var stripe = (Array)typeof(Submap).GetField("m_Stripe", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Assert.Equal(4, stripe.Length);
