@@ -10,7 +10,6 @@ using SollaLin.Game.Scenery;
 using SollaLin.Graphics.Geometry;
 using SollaLin.Graphics.Models;
 using SollaLin.Graphics.QuadTree;
-using SollaLin.Scripting;
 
 using Xunit;
 

@@ -7,7 +7,6 @@ using OpenTK;
 using SollaLin.Game;
 using SollaLin.Game.Scenery;
 using SollaLin.Game.Scenery.Generation;
-using SollaLin.Scripting;
 
 using Xunit;
 
