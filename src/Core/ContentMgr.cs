@@ -59,7 +59,9 @@ namespace SollaLin.Core
 		/// <param name="dir">The directory.</param>
 		public static IEnumerable<string> GetFiles(string dir)
 		{
-			foreach (var file in Arrays.Join(Directory.GetFiles(DATA_DIR + Path.DirectorySeparatorChar + dir, "*", SearchOption.AllDirectories), Directory.GetFiles(Mod + Path.DirectorySeparatorChar + dir, "*", SearchOption.AllDirectories)))
+			// A kind that the data or mod directory does not hold adds no files from there.
+			string data = DATA_DIR + Path.DirectorySeparatorChar + dir, mod = Mod + Path.DirectorySeparatorChar + dir;
+			foreach (var file in Arrays.Join(Directory.Exists(data) ? Directory.GetFiles(data, "*", SearchOption.AllDirectories) : new string[0], Directory.Exists(mod) ? Directory.GetFiles(mod, "*", SearchOption.AllDirectories) : new string[0]))
 			{
 				var file1 = file;
 				yield return Path.GetFileName(file1);

@@ -206,7 +206,7 @@ namespace SollaLin.Core
 			switch ( c ) {
 				case 'q':
 					return '@';
-				case '€':
+				case 'e':
 					return '€';
 				case '2':
 					return '²';

@@ -54,8 +54,8 @@ namespace SollaLin.Core {
 
             // the requested data has to fit into the stream
             if (count < 0) throw new ArgumentOutOfRangeException("count");
-            // The size check only applies to seekable streams; on other streams a short read
-            // leaves stale or zero bytes in the buffer. The cast to long keeps count * size from
+            // The size check only applies to seekable streams; on other streams the read below
+            // throws when the data ends early. The cast to long keeps count * size from
             // overflowing int.
             if (s.CanSeek && (long)count * size > s.Length - s.Position) throw new EndOfStreamException();
 
@@ -66,8 +66,10 @@ namespace SollaLin.Core {
 
             // read structs
             for (int i = 0; i < count; i++) {
-                // read data
-                s.Read(t, 0, size);
+                // read data; Read may return fewer bytes than asked, so it is repeated until the
+                // record is full
+                for (int read = 0, n; read < size; read += n)
+                    if ((n = s.Read(t, read, size - read)) == 0) throw new EndOfStreamException();
 
                 // pin byte pointer
                 fixed (byte* p = t) {
@@ -76,8 +78,6 @@ namespace SollaLin.Core {
                 }
             }
 
-            // The return value of Read is ignored, so a partial read is not detected here beyond
-            // the length check above.
             return structs;
         }
 

@@ -49,7 +49,8 @@ namespace SollaLin.Scripting
 			{
 				// The chunk name is passed so Lua error messages name the script file. A failing
 				// script is logged and the remaining scripts still load.
-				Interface.DoString( new StreamReader( s ).ReadToEnd(), name );
+				using( StreamReader reader = new StreamReader( s ) )
+					Interface.DoString( reader.ReadToEnd(), name );
 			}
 			catch( LuaException e )
 			{

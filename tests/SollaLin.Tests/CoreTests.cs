@@ -115,6 +115,29 @@ namespace SollaLin.Tests
             Assert.Equal(files.OrderBy(f => f, StringComparer.Ordinal), files);
             Assert.Contains("b.txt", files);
             Assert.Contains("c.txt", files);
+            // A kind that only data/ holds.
+            Assert.Contains("filters.png", ContentMgr.GetFiles("textures"));
+        }
+
+        // Records come whole from a stream that hands out a few bytes a read, and a stream that
+        // ends early is an error.
+        [Fact]
+        public void StructsAreReadWholeFromShortReads()
+        {
+            var bytes = new byte[12];
+            for (int i = 0; i < 3; i++) BitConverter.GetBytes(i + 1).CopyTo(bytes, i * 4);
+            Assert.Equal(new[] { 1, 2, 3 }, Objects.ReadStructs<int>(new Trickle(bytes), 3));
+            Assert.Throws<EndOfStreamException>(() => Objects.ReadStructs<int>(new Trickle(bytes), 4));
+        }
+
+        /// <summary>
+        /// A stream that cannot seek and returns at most three bytes a read.
+        /// </summary>
+        class Trickle : MemoryStream
+        {
+            public Trickle(byte[] data) : base(data) { }
+            public override bool CanSeek { get { return false; } }
+            public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 3)); }
         }
 
         [Fact]
