@@ -24,10 +24,12 @@ namespace SollaLin.Graphics
             string info;
             GL.GetShader(Handle, ShaderParameter.CompileStatus, out success);
             info = GL.GetShaderInfoLog(Handle);                   // get info log
-            // A failed compile throws with the driver's info log; the created handle is not
-            // deleted on that path.
+            // A failed compile deletes the created handle and throws with the driver's info log.
             if (success != 1)
+            {
+                GL.DeleteShader(Handle);
                 throw new ArgumentException("Shader '" + name + "' invalid: \r\n" + info);
+            }
             Log.Debug("Shader '{0}' ({1}) loaded: {2}", name, typ, info);
         }
 

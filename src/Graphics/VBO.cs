@@ -113,7 +113,6 @@ namespace SollaLin.Graphics
         public void Begin()
         {
             GL.BindBuffer(BufferTarget.ElementArrayBuffer, m_IndexHandle);
-            GL.EnableClientState(EnableCap.IndexArray);
 
             GL.BindBuffer(BufferTarget.ArrayBuffer, m_DataHandle);
 

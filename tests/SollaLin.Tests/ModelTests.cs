@@ -90,6 +90,12 @@ namespace SollaLin.Tests
 
             anim.Advance(1f);
             Assert.Equal(0.5f, anim.Frame, 3);
+
+            // Switched at frame 1.5 to the one frame "run", lifted by 200.
+            anim.Advance(1f);
+            anim.Current = anim.Model.Animations[1];
+            anim.Calculate(ref verts, ref norms);
+            Assert.Equal(1220f, verts[4].Z, 2);
         }
     }
 }

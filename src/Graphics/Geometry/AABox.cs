@@ -76,6 +76,15 @@ public class AABox : Rect, IEnumerable<Vector3>
 	#endregion
 
 	#region Public methods
+	public override bool Intersects( IBounding b )
+	{
+		// Two boxes must overlap on Z as well; the X and Y test is Rect's.
+		AABox box = b as AABox;
+		if( box != null && !( MinZ < box.MaxZ && MaxZ > box.MinZ ) )
+			return false;
+		return base.Intersects( b );
+	}
+	
 	public override AABox ToBox()
 	{
 		// Returns this instance, not a copy, so changes to the result change this box.

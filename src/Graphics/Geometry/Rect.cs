@@ -44,7 +44,7 @@ public class Rect : IBounding, IEnumerable<Vector2>
 	#endregion
 	
 	#region Public methods
-	public bool Intersects( IBounding b )
+	public virtual bool Intersects( IBounding b )
 	{
 		// Frustum tests are delegated to the frustum itself.
 		if( b is Frustum ) {
@@ -61,7 +61,8 @@ public class Rect : IBounding, IEnumerable<Vector2>
 	
 	public virtual AABox ToBox()
 	{
-		throw new System.NotSupportedException();
+		// A rectangle has no height, so its box spans every Z.
+		return new AABox( MinX, MinY, float.MinValue, MaxX, MaxY, float.MaxValue );
 	}
 	
 	public virtual void RenderDebug( Color c )

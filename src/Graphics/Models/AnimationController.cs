@@ -17,7 +17,8 @@ namespace SollaLin.Graphics.Models
 		public float Frame { get; set; }
 
 		public void Calculate( ref Vector3[] vecs, ref Vector3[] norms ) {
-			Frame start = Current.Frames[(int)Frame];
+			// Frame may still count frames of an animation that was current before.
+			Frame start = Current.Frames[(int)Frame % Current.FrameCount];
 			// Wraps to frame 0 after the last frame, so looping animations blend back to the
 			// start.
 			Frame end = Current.Frames[(int)( Frame + 1 ) % Current.FrameCount];

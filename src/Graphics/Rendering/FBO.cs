@@ -46,11 +46,11 @@ public class FBO
 		
 		Textures = texs.ToArray();
 		
+		// The status is read while this framebuffer is still bound.
+		Log.Debug( "FBO Status: " + GL.CheckFramebufferStatus( FramebufferTarget.Framebuffer ) );
+		
 		// Unbinds so later drawing goes to the default framebuffer again.
 		GL.BindFramebuffer( FramebufferTarget.Framebuffer, 0 );
-		
-		// The status is read after unbinding, so it reports the default framebuffer, not this one.
-		Log.Debug( "FBO Status: " + GL.CheckFramebufferStatus( FramebufferTarget.Framebuffer ) );
 		GraphicsMgr.CheckError();
 	}
 	

@@ -60,6 +60,7 @@ namespace SollaLin.Graphics.Rendering
         public void Dispose()
         {
             m_Texture.Dispose();
+            foreach (DisplayList dlist in m_Chars) dlist.Dispose();
         }
 
         /// <summary>

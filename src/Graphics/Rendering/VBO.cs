@@ -161,7 +161,6 @@ namespace SollaLin.Graphics.Rendering
     public void Begin()
     {
       GL.BindBuffer(BufferTarget.ElementArrayBuffer, m_IndexHandle);
-      GL.EnableClientState(EnableCap.IndexArray);
       m_Bound = true;
 
       GL.BindBuffer(BufferTarget.ArrayBuffer, m_DataHandle);

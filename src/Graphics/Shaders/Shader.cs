@@ -36,7 +36,11 @@ namespace SollaLin.Graphics.Shaders
             string info = GL.GetShaderInfoLog(Handle);
 
             // check error
-            if (result != 1) throw new ArgumentException("Shader '" + name + "' invalid: \r\n" + info);
+            if (result != 1)
+            {
+                GL.DeleteShader(Handle);
+                throw new ArgumentException("Shader '" + name + "' invalid: \r\n" + info);
+            }
 
             Log.Debug("Shader '{0}' ({1}) loaded: {2}", name, typ, info);
         }

@@ -78,8 +78,13 @@ namespace SollaLin.Graphics.Shaders
             GL.GetProgram(Handle, GetProgramParameterName.LinkStatus, out result);
             var info = GL.GetProgramInfoLog(Handle);
 
-            // A link status other than 1 (GL true) throws with the GL info log.
-            if (result != 1) throw new ArgumentException("Shader program with [" + shaders.Length + "] linked with error " + result + ": \r\n" + info);
+            // A link status other than 1 (GL true) deletes the program and throws with the GL info
+            // log.
+            if (result != 1)
+            {
+                GL.DeleteProgram(Handle);
+                throw new ArgumentException("Shader program with [" + shaders.Length + "] linked with error " + result + ": \r\n" + info);
+            }
         }
 
         public void Dispose()

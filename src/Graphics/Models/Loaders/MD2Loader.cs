@@ -215,6 +215,13 @@ namespace SollaLin.Graphics.Models.Loaders {
             // A missing file surfaces as ArgumentNullException carrying the file name, so callers
             // that catch argument errors for bad content also catch absent files.
             if (s == null) throw new ArgumentNullException("filename", filename);
+            // The file is copied into memory and closed at once, so no handle stays open whether
+            // Load returns or throws.
+            using (Stream file = s) {
+                s = new MemoryStream();
+                file.CopyTo(s);
+                s.Position = 0;
+            }
 
             // read header
             md2_header h = Objects.ReadStruct<md2_header>(s);
@@ -307,7 +314,8 @@ namespace SollaLin.Graphics.Models.Loaders {
             if (texStream == null) texStream = ContentMgr.GetFile("models", Path.GetFileNameWithoutExtension(filename) + ".png");
 
             // any stream found? load texture
-            if (texStream != null) tex = new Texture((Bitmap)Bitmap.FromStream(texStream), TextureWrapMode.Repeat);
+            // Texture disposes the bitmap; the stream is closed after it.
+            if (texStream != null) using (texStream) tex = new Texture((Bitmap)Bitmap.FromStream(texStream), TextureWrapMode.Repeat);
 
             // let's try to create the animation frames now
             Vector3 boxMin = Vector3.One * float.MaxValue;
