@@ -280,7 +280,8 @@ namespace SollaLin.Game
                         if (s) moveDir -= sideDir;
                         if (l) moveDir += viewDir;
                         if (r) moveDir -= viewDir;
-                        moveDir.Normalize(); //Base velocity is 8192 CPU/second
+                        // Opposite keys cancel out, and a zero vector would normalize to NaN.
+                        if (moveDir != Vector3.Zero) moveDir.Normalize(); //Base velocity is 8192 CPU/second
                         moveDir *= (float)(8192 * tick);
                         camera.Target += moveDir;
                         camera.Eye += moveDir;
@@ -302,7 +303,7 @@ namespace SollaLin.Game
                         if (s) moveDir -= sideDir;
                         if (l) moveDir += viewDir;
                         if (r) moveDir -= viewDir;
-                        moveDir.Normalize();
+                        if (moveDir != Vector3.Zero) moveDir.Normalize();
                         Player.Position += moveDir * (float)(1536 * tick);
 
                         camera.Eye = Player.Position + Vector3.UnitZ * 256 * (3 + 0.1f * (float)Math.Sin((Player.Position.X + Player.Position.Y) / 256));
@@ -522,8 +523,10 @@ namespace SollaLin.Game
 
                 /* Clear target */
                 GL.Clear(ClearBufferMask.ColorBufferBit | ClearBufferMask.DepthBufferBit);
+                GL.Enable(EnableCap.ClipPlane1);
                 /* Render Scene */
                 RenderMeshes(world);
+                GL.Disable(EnableCap.ClipPlane1);
                 /* End of Refraction */
 
                 /* End of FBO */

@@ -2,15 +2,18 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 
 using OpenTK;
 using OpenTK.Graphics.OpenGL;
 
 using SollaLin.Core;
+using SollaLin.Game;
 using SollaLin.Game.Scenery;
 using SollaLin.Graphics;
 using SollaLin.Graphics.Geometry;
+using SollaLin.Graphics.Rendering;
 using SollaLin.Graphics.Shaders;
 
 using Xunit;
@@ -186,6 +189,9 @@ namespace SollaLin.Tests
             TestEnv.Run("xdotool", "keyup d");
             Assert.True((Camera.I.Eye.Xy - eye.Xy).Length > 500, "moved to " + Camera.I.Eye);
 
+            // High above the ground, which would otherwise lift the eye under the step.
+            SetCamera(CameraMode.FirstPerson, new Vector3(0, 0, 70000), -0.3f);
+            Assert.True(TestEnv.Wait(() => Camera.I.Direction.Z < -0.2f));
             eye = Camera.I.Eye;
             Vector3 view = Camera.I.Direction;
             TestEnv.Xdo("keydown Up");
@@ -193,6 +199,13 @@ namespace SollaLin.Tests
             TestEnv.Run("xdotool", "keyup Up");
             Vector3 moved = Camera.I.Eye - eye;
             Assert.True(moved.Length > 64 && Vector3.Dot(moved.Normalized(), view) > 0.99f, "moved by " + moved);
+
+            // Opposite keys held together cancel out: far less than one key's 8192 a second.
+            eye = Camera.I.Eye;
+            TestEnv.Xdo("keydown --delay 0 a d");
+            Thread.Sleep(600);
+            TestEnv.Run("xdotool", "keyup --delay 0 a d");
+            Assert.True((Camera.I.Eye - eye).Length < 1500, "moved to " + Camera.I.Eye);
 
             TestEnv.Xdo("key q");
             Assert.True(TestEnv.Wait(() => Camera.I.Mode == CameraMode.Fixed));
@@ -217,6 +230,52 @@ namespace SollaLin.Tests
                 Assert.True(GL.IsEnabled(EnableCap.DepthTest));
                 Assert.Equal(-1f, near.Z, 3);
             });
+        }
+
+        // J6: the water's refraction map holds only what lies under the water: seen from above the
+        // island's centre, the land there is clipped away and the map keeps its clear colour.
+        [Fact]
+        public void RefractionMapHoldsOnlyWhatIsUnderWater()
+        {
+            World w = TestEnv.World();
+            float ground = w.GetHeightInterpolated(0, 0);
+            Assert.True(ground > w.WaterLevel);
+            var fbo = (FBO)typeof(Mgr).GetField("m_WaterFBO", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            try
+            {
+                SetCamera(CameraMode.FirstPerson, new Vector3(0, 0, ground + 20000), -1.5f);
+                RenderFrame();
+                var pixels = new byte[fbo.Width * fbo.Height * 4];
+                TestEnv.GL(() =>
+                {
+                    GL.BindTexture(TextureTarget.Texture2D, fbo.Textures[1].Handle);
+                    GL.GetTexImage(TextureTarget.Texture2D, 0, PixelFormat.Bgra, PixelType.UnsignedByte, pixels);
+                });
+                int i = (fbo.Height / 2 * fbo.Width + fbo.Width / 2) * 4;
+                Assert.Equal(Mgr.SKY_BOTTOM.ToArgb(), Color.FromArgb(pixels[i + 2], pixels[i + 1], pixels[i]).ToArgb());
+            }
+            finally
+            {
+                SetCamera(CameraMode.FirstPerson, new Vector3(0, 0, 32767.5f), 0);
+            }
+        }
+
+        // A box also needs Z to overlap another box; a plain rectangle spans every Z and can be
+        // tested against a frustum.
+        [Fact]
+        public void BoundsOverlapOnEveryAxisTheyHave()
+        {
+            var box = new AABox(0, 0, 0, 100, 100, 100);
+            Assert.True(box.Intersects((IBounding)new AABox(50, 50, 50, 150, 150, 150)));
+            Assert.False(box.Intersects((IBounding)new AABox(50, 50, 200, 150, 150, 300)));
+            Assert.True(box.Intersects((IBounding)new Rect(50, 50, 150, 150)));
+
+            var cam = new Camera { Mode = CameraMode.FirstPerson, Up = Vector3.UnitZ, Eye = new Vector3(0, 0, 50) };
+            cam.UpdateMatrix();
+            var f = new Frustum();
+            f.FromCamera(cam);
+            Assert.True(new Rect(-50, 2000, 50, 2100).Intersects(f));
+            Assert.False(f.Intersects(new Rect(-50, -2100, 50, -2000)));
         }
 
         static Vector3 Project(Vector3 v)

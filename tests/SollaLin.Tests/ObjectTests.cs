@@ -78,7 +78,7 @@ namespace SollaLin.Tests
         }
 
         // J10: a dynamic object with a hooked tick walks at random over the ground and plays its
-        // first animation.
+        // first animation, at its model's size; a script's own tick handler is called instead.
         [Fact]
         public void HookedDynamicWalksAndAnimates()
         {
@@ -87,12 +87,21 @@ namespace SollaLin.Tests
                 walker.Model = model('pyramid.md2')
                 walker.Position = Vector3(0, 0, 0)
                 spawn(walker)
-                hookTick(walker, nil)");
+                hookTick(walker, nil)
+                counted = 0
+                counter = dynamic(ObjectFlags.None)
+                counter.Model = model('pyramid.md2')
+                spawn(counter)
+                hookTick(counter, function(o, total, tick) counted = counted + 1 end)");
             TestEnv.RunTasks();
             var walker = (GameDynamic)ScriptTests.Global("walker");
+            var counter = (GameDynamic)ScriptTests.Global("counter");
             Vector3 start = walker.Position;
 
             Assert.Equal("stand", walker.Animation.Current.Name);
+            Assert.True(TestEnv.Wait(() => Convert.ToDouble(ScriptTests.Global("counted")) > 0));
+            Assert.Equal(Vector3.Zero, counter.Position);
+            Assert.Equal(counter.Model.BoundingBox.Max, ((AABox)counter.Bounding).Max);
             Assert.True(TestEnv.Wait(() => (walker.Position - start).Length > 300));
             Vector3 now = walker.Position;
             Assert.Equal(m_World.GetHeightInterpolated(now.X, now.Y), now.Z, 0);
@@ -138,6 +147,12 @@ namespace SollaLin.Tests
                 Assert.True((now.Xy - start.Xy).Length > 200, "walked to " + now);
                 Assert.Equal(m_World.GetHeightInterpolated(now.X, now.Y), now.Z, 0);
                 Assert.InRange(Camera.I.Eye.Z - now.Z, 256 * 2.9f, 256 * 3.1f);
+
+                // Opposite keys held together cancel out: far less than one key's 1536 a second.
+                TestEnv.Xdo("keydown --delay 0 a d");
+                Thread.Sleep(600);
+                TestEnv.Run("xdotool", "keyup --delay 0 a d");
+                Assert.True((me.Position - now).Length < 300, "walked to " + me.Position);
             }
             finally
             {

@@ -4,6 +4,7 @@ using System.Reflection;
 
 using OpenTK;
 
+using SollaLin.Core;
 using SollaLin.Game;
 using SollaLin.Game.Scenery;
 using SollaLin.Game.Scenery.Generation;
@@ -79,8 +80,27 @@ namespace SollaLin.Tests
             Assert.Same(w, Mgr.World);
             Assert.Equal((double)w.Space, Convert.ToDouble(ScriptTests.Global("_SPACE")));
             Assert.Equal(2, Submap.SubmapCount);
+            AssertSubmapsLoaded(4);
+
+            // One submap: its coarsest level is a single cell.
+            try
+            {
+                TaskMgr.AddTask(() => Mgr.Load(new Generator { Size = 1 }.Generate(3)));
+                TestEnv.RunTasks();
+                Assert.Equal(1, Submap.SubmapCount);
+                AssertSubmapsLoaded(1);
+            }
+            finally
+            {
+                TaskMgr.AddTask(() => Mgr.Load(w));
+                TestEnv.RunTasks();
+            }
+        }
+
+        static void AssertSubmapsLoaded(int count)
+        {
             var stripe = (Array)typeof(Submap).GetField("m_Stripe", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            Assert.Equal(4, stripe.Length);
+            Assert.Equal(count, stripe.Length);
             foreach (object sub in stripe)
             {
                 Assert.True(TestEnv.Wait(() => typeof(Submap).GetField("m_Texture", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(sub) != null));
@@ -89,6 +109,33 @@ namespace SollaLin.Tests
                 foreach (object lod in lods)
                     Assert.NotNull(lod);
             }
+        }
+
+        [Fact]
+        public void TilesAreFoundByWorldCoordinates()
+        {
+            var w = new World(1);
+            SetHeight(w, 10, 20, 500);
+            TerrainTile tile;
+            w.GetTile(new Vector2(10.5f * 256 - w.Space / 2f, 20.5f * 256 - w.Space / 2f), out tile);
+            Assert.Equal(500, tile.Height);
+        }
+
+        // 30 day months, 12 month years, three months a season.
+        [Fact]
+        public void WorldTimeCountsTheCalendar()
+        {
+            var t = new WorldTime(30, 12, 100);
+            Assert.Equal(new[] { 100, 12, 30, 12, 30, 1 }, new[] { t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second });
+            Assert.Equal(eSeason.Winter, t.Season);
+
+            t.Advance(60 * 10000);
+            Assert.Equal(31, t.Minute);
+            t.Advance(12 * 60 * 60 * 10000L);
+            Assert.Equal(new[] { 101, 1, 1, 0, 31, 1 }, new[] { t.Year, t.Month, t.Day, t.Hour, t.Minute, t.Second });
+            Assert.Equal(eSeason.Spring, t.Season);
+            t.Advance(3 * 30 * 24 * 60 * 60 * 10000L);
+            Assert.Equal(eSeason.Summer, t.Season);
         }
 
         [Fact]

@@ -85,8 +85,9 @@ namespace SollaLin.Game.Objects
 		[ Script("hookTick", "Hook tick", "TickDelegate") ]
 		private static void Hook(GameDynamic dyn, TickDelegate tick)
 		{
-			// The passed delegate is replaced with Walk.
-			tick = new TickDelegate(Walk);
+			// Without a handler (nil from Lua) the object walks at random.
+			if( tick == null )
+				tick = new TickDelegate(Walk);
 			dyn.OnTick += tick;
 		}
 

@@ -21,6 +21,7 @@ namespace SollaLin.Game.Objects
 		public GameStatic(ObjectFlags flags)
 		{
 			m_Flags = flags;
+			m_Scale = 1.0f;
 		}
 
 		public ObjectFlags Flags {

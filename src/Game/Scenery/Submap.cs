@@ -136,15 +136,15 @@ namespace SollaLin.Game.Scenery
 
             vals.Clear();
 
-            // Border cells leave out some corner samples, so at least one or two values always go
-            // into the average.
+            // Border cells leave out the inner corner samples; a level one cell wide or tall keeps
+            // its first one, so at least one value always goes into the average.
             if (x == 0)
               flags -= (flags & CornerFlag.Right);
             if (y == 0)
               flags -= (flags & CornerFlag.Bottom);
-            if (x == res.Width - 1)
+            if (x == res.Width - 1 && x > 0)
               flags -= (flags & CornerFlag.Left);
-            if (y == res.Height - 1)
+            if (y == res.Height - 1 && y > 0)
               flags -= (flags & CornerFlag.Top);
 
             if ((flags & CornerFlag.TopLeft) > 0)
@@ -382,14 +382,14 @@ namespace SollaLin.Game.Scenery
         scHeight--;
       }
 
-      while (right >= map.Width)
+      while (right > map.Width)
       {
         right--;
         vWidth--;
         scWidth--;
       }
 
-      while (bottom >= map.Height)
+      while (bottom > map.Height)
       {
         bottom--;
         vHeight--;

@@ -139,8 +139,9 @@ namespace SollaLin.Game.Scenery
 
         public void GetTile(Vector2 world, out TerrainTile tile)
         {
-            // The vector is cast straight to tile indices with no world-to-tile offset or scaling.
-            GetTile((int)world.X, (int)world.Y, out tile);
+            // World coordinates (origin at the centre) are turned into tile indices, as in
+            // GetHeightInterpolated.
+            GetTile((int)((world.X + Space / 2f) / SUBMAP_DIST), (int)((world.Y + Space / 2f) / SUBMAP_DIST), out tile);
         }
 
         /// <summary>
