@@ -82,17 +82,19 @@ namespace SollaLin.Tests
             Assert.Equal(2, Submap.SubmapCount);
             AssertSubmapsLoaded(4);
 
-            // One submap: its coarsest level is a single cell.
+            // One submap: its coarsest level is a single cell. The program loads one world only,
+            // so the submaps are swapped on the GL thread, between two frames.
+            World small = new Generator { Size = 1 }.Generate(3);
             try
             {
-                TaskMgr.AddTask(() => Mgr.Load(new Generator { Size = 1 }.Generate(3)));
+                TestEnv.GL(() => Submap.LoadWorld(small));
                 TestEnv.RunTasks();
                 Assert.Equal(1, Submap.SubmapCount);
                 AssertSubmapsLoaded(1);
             }
             finally
             {
-                TaskMgr.AddTask(() => Mgr.Load(w));
+                TestEnv.GL(() => Submap.LoadWorld(w));
                 TestEnv.RunTasks();
             }
         }
