@@ -260,24 +260,6 @@ namespace SollaLin.Tests
             }
         }
 
-        // A box also needs Z to overlap another box; a plain rectangle spans every Z and can be
-        // tested against a frustum.
-        [Fact]
-        public void BoundsOverlapOnEveryAxisTheyHave()
-        {
-            var box = new AABox(0, 0, 0, 100, 100, 100);
-            Assert.True(box.Intersects((IBounding)new AABox(50, 50, 50, 150, 150, 150)));
-            Assert.False(box.Intersects((IBounding)new AABox(50, 50, 200, 150, 150, 300)));
-            Assert.True(box.Intersects((IBounding)new Rect(50, 50, 150, 150)));
-
-            var cam = new Camera { Mode = CameraMode.FirstPerson, Up = Vector3.UnitZ, Eye = new Vector3(0, 0, 50) };
-            cam.UpdateMatrix();
-            var f = new Frustum();
-            f.FromCamera(cam);
-            Assert.True(new Rect(-50, 2000, 50, 2100).Intersects(f));
-            Assert.False(f.Intersects(new Rect(-50, -2100, 50, -2000)));
-        }
-
         static Vector3 Project(Vector3 v)
         {
             Matrix4 proj;

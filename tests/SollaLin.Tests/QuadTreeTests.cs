@@ -68,6 +68,22 @@ namespace SollaLin.Tests
             Assert.Equal(new[] { "ahead", "border" }, Visible(tree, LookingNorthFrom(0, 0)).OrderBy(n => n));
         }
 
+        // A box also needs Z to overlap another box; a plain rectangle spans every Z and can be
+        // tested against a frustum.
+        [Fact]
+        public void BoundsOverlapOnEveryAxisTheyHave()
+        {
+            TestEnv.Game();
+            var box = new AABox(0, 0, 0, 100, 100, 100);
+            Assert.True(box.Intersects((IBounding)new AABox(50, 50, 50, 150, 150, 150)));
+            Assert.False(box.Intersects((IBounding)new AABox(50, 50, 200, 150, 150, 300)));
+            Assert.True(box.Intersects((IBounding)new Rect(50, 50, 150, 150)));
+
+            Frustum f = LookingNorthFrom(0, 0);
+            Assert.True(new Rect(-50, 2000, 50, 2100).Intersects(f));
+            Assert.False(f.Intersects(new Rect(-50, -2100, 50, -2000)));
+        }
+
         [Fact]
         public void ObjectsMoveAndLeaveTheTree()
         {
