@@ -124,28 +124,28 @@ namespace SollaLin.Core
             List = eArgs.None;
             foreach (String arg in args)
             {
-                bool woot = false;
-                String big = arg.ToLower();
+                bool found = false;
+                String lower = arg.ToLower();
                 foreach (FieldInfo fi in typeof(eArgs).GetFields())
                 {
                     foreach (Attribute attr in fi.GetCustomAttributes(typeof(ArgAttribute), true))
                     {
                         foreach (String alias in ((ArgAttribute)attr).Aliases)
                         {
-                            if (alias == big)
+                            if (alias == lower)
                             {
-                                woot = true;
+                                found = true;
                                 // Parses the field name back into its value, so the enum member
                                 // name must be unchanged by the attribute.
                                 List |= (eArgs)Enum.Parse(typeof(eArgs), fi.Name);
                                 break;
                             }
                         }
-                        if (woot) break;
+                        if (found) break;
                     }
-                    if (woot) break;
+                    if (found) break;
                 }
-                if (!woot) List |= eArgs.Help;
+                if (!found) List |= eArgs.Help;
             }
             Log.Message("Arguments: {0}", List);
 

@@ -261,12 +261,11 @@ namespace SollaLin.Game
                     camera.Rotation += ((float)mX / GraphicsMgr.Width) * 2 * (float)Math.PI;
                     camera.Yaw = (float)Math.Min(0.5 * Math.PI, Math.Max(-0.5 * Math.PI, camera.Yaw - (((float)mY / GraphicsMgr.Height) * ((float)Math.PI))));
                 }
-                // w and s hold A and D (strafe), l and r hold W and S (forward and back).
-                bool w = InputMgr.State(Key.A);
-                bool s = InputMgr.State(Key.D);
-                bool l = InputMgr.State(Key.W);
-                bool r = InputMgr.State(Key.S);
-                if (w || s || l || r)
+                bool left = InputMgr.State(Key.A);
+                bool right = InputMgr.State(Key.D);
+                bool forward = InputMgr.State(Key.W);
+                bool back = InputMgr.State(Key.S);
+                if (left || right || forward || back)
                 {
                     if (Player == null)
                     { 
@@ -276,10 +275,10 @@ namespace SollaLin.Game
                         Vector3 viewDir = camera.Target - camera.Eye;
                         viewDir.Normalize();
                         Vector3 sideDir = new Vector3(viewDir.Xy.PerpendicularLeft);
-                        if (w) moveDir += sideDir;
-                        if (s) moveDir -= sideDir;
-                        if (l) moveDir += viewDir;
-                        if (r) moveDir -= viewDir;
+                        if (left) moveDir += sideDir;
+                        if (right) moveDir -= sideDir;
+                        if (forward) moveDir += viewDir;
+                        if (back) moveDir -= viewDir;
                         // Opposite keys cancel out, and a zero vector would normalize to NaN.
                         if (moveDir != Vector3.Zero) moveDir.Normalize(); //Base velocity is 8192 CPU/second
                         moveDir *= (float)(8192 * tick);
@@ -299,10 +298,10 @@ namespace SollaLin.Game
                         Vector3 sideDir = new Vector3(side);
                         Vector3 viewDir = new Vector3(view);
                         Vector3 moveDir = Vector3.Zero;
-                        if (w) moveDir += sideDir;
-                        if (s) moveDir -= sideDir;
-                        if (l) moveDir += viewDir;
-                        if (r) moveDir -= viewDir;
+                        if (left) moveDir += sideDir;
+                        if (right) moveDir -= sideDir;
+                        if (forward) moveDir += viewDir;
+                        if (back) moveDir -= viewDir;
                         if (moveDir != Vector3.Zero) moveDir.Normalize();
                         Player.Position += moveDir * (float)(1536 * tick);
 

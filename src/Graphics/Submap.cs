@@ -282,7 +282,7 @@ namespace SollaLin.Graphics
 
                                         // With 3 steps and distance 3, lod 0..2 maps to level 0..2
                                         // and lod 3 or more is skipped.
-                                        int rlod = lod * World.SUBMAP_LOD_STEPS / World.SUBMAP_VISILBE_DISTANCE;
+                                        int rlod = lod * World.SUBMAP_LOD_STEPS / World.SUBMAP_VISIBLE_DISTANCE;
                                         if (rlod >= World.SUBMAP_LOD_STEPS) continue;
 
                                         Submap m = Get(x, y);

@@ -19,7 +19,7 @@ namespace SollaLin.Scenery
                 /// <summary>
                 /// Chunks further than this many steps from the viewer are not drawn.
                 /// </summary>
-                public const int SUBMAP_VISILBE_DISTANCE = 3;	// Number of submaps visible +/-
+                public const int SUBMAP_VISIBLE_DISTANCE = 3;	// Number of submaps visible +/-
 
                 public const sbyte TEMPERATURE_DEFAULT = 20;
                 public const sbyte TEMPERATURE_DESERT = 40;

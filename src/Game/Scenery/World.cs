@@ -20,7 +20,7 @@ namespace SollaLin.Game.Scenery
         public const int SUBMAP_SIZE = 32768;
         public const int SUBMAP_TEXTURE = 128;
         public const int SUBMAP_TILES = 128;
-        public const int SUBMAP_VISILBE_DISTANCE = 8;
+        public const int SUBMAP_VISIBLE_DISTANCE = 8;
         public const int VISIBILITY_DISTANCE = 229376;
         public const int WATERPLANE_SIZE = 262144;
         #region Fields

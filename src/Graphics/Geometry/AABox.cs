@@ -47,7 +47,7 @@ public class AABox : Rect, IEnumerable<Vector3>
 	public new IEnumerator<Vector3> GetEnumerator()
 	{
 		for( int i = 0; i < EDGES; ++i )
-			yield return GetEgde( i );
+			yield return GetEdge( i );
 	}
 	
 	System.Collections.IEnumerator
@@ -59,7 +59,7 @@ public class AABox : Rect, IEnumerable<Vector3>
 	/// <summary>
 	/// Corners 0-3 lie on the MinZ face and 4-7 on the MaxZ face, in the same X/Y order as Rect.
 	/// </summary>
-	public new Vector3 GetEgde( int i )
+	public new Vector3 GetEdge( int i )
 	{
 		switch( i ) {
 			case 0: return new Vector3( MinX, MinY, MinZ );
@@ -146,32 +146,32 @@ public class AABox : Rect, IEnumerable<Vector3>
 		GL.Begin( BeginMode.Lines );
 		
 		GL.Color4( c );
-		GL.Vertex3( GetEgde( 0 ) );
-		GL.Vertex3( GetEgde( 1 ) );
-		GL.Vertex3( GetEgde( 0 ) );
-		GL.Vertex3( GetEgde( 2 ) );
-		GL.Vertex3( GetEgde( 3 ) );
-		GL.Vertex3( GetEgde( 1 ) );
-		GL.Vertex3( GetEgde( 3 ) );
-		GL.Vertex3( GetEgde( 2 ) );
+		GL.Vertex3( GetEdge( 0 ) );
+		GL.Vertex3( GetEdge( 1 ) );
+		GL.Vertex3( GetEdge( 0 ) );
+		GL.Vertex3( GetEdge( 2 ) );
+		GL.Vertex3( GetEdge( 3 ) );
+		GL.Vertex3( GetEdge( 1 ) );
+		GL.Vertex3( GetEdge( 3 ) );
+		GL.Vertex3( GetEdge( 2 ) );
 		
-		GL.Vertex3( GetEgde( 4 ) );
-		GL.Vertex3( GetEgde( 5 ) );
-		GL.Vertex3( GetEgde( 4 ) );
-		GL.Vertex3( GetEgde( 6 ) );
-		GL.Vertex3( GetEgde( 7 ) );
-		GL.Vertex3( GetEgde( 5 ) );
-		GL.Vertex3( GetEgde( 7 ) );
-		GL.Vertex3( GetEgde( 6 ) );
+		GL.Vertex3( GetEdge( 4 ) );
+		GL.Vertex3( GetEdge( 5 ) );
+		GL.Vertex3( GetEdge( 4 ) );
+		GL.Vertex3( GetEdge( 6 ) );
+		GL.Vertex3( GetEdge( 7 ) );
+		GL.Vertex3( GetEdge( 5 ) );
+		GL.Vertex3( GetEdge( 7 ) );
+		GL.Vertex3( GetEdge( 6 ) );
 		
-		GL.Vertex3( GetEgde( 0 ) );
-		GL.Vertex3( GetEgde( 4 ) );
-		GL.Vertex3( GetEgde( 1 ) );
-		GL.Vertex3( GetEgde( 5 ) );
-		GL.Vertex3( GetEgde( 2 ) );
-		GL.Vertex3( GetEgde( 6 ) );
-		GL.Vertex3( GetEgde( 3 ) );
-		GL.Vertex3( GetEgde( 7 ) );
+		GL.Vertex3( GetEdge( 0 ) );
+		GL.Vertex3( GetEdge( 4 ) );
+		GL.Vertex3( GetEdge( 1 ) );
+		GL.Vertex3( GetEdge( 5 ) );
+		GL.Vertex3( GetEdge( 2 ) );
+		GL.Vertex3( GetEdge( 6 ) );
+		GL.Vertex3( GetEdge( 3 ) );
+		GL.Vertex3( GetEdge( 7 ) );
 		
 		GL.End();
 	}

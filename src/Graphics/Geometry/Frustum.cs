@@ -49,35 +49,35 @@ namespace SollaLin.Graphics.Geometry
 
 		public void FromCamera( Camera cam ) {
 			//Up vector
-			Vector3 dir = cam.RealUp;
+			Vector3 up = cam.RealUp;
 			//Eye vector
-			Vector3 o = cam.Direction;
+			Vector3 dir = cam.Direction;
 			//Eye position
-			Vector3 E = cam.Eye;
+			Vector3 eye = cam.Eye;
 
 			// Near plane sits 256 units ahead of the eye and far plane 229376 units ahead.
-			Vector3 d = o * 256f;
-			Vector3 d2 = o * 229376f;
-			Vector3 d3 = Vector3.Cross( o, dir );
+			Vector3 d = dir * 256f;
+			Vector3 d2 = dir * 229376f;
+			Vector3 d3 = Vector3.Cross( dir, up );
 
 			// Half-height of the near rectangle at a 45 degree half-angle: tan(45°)·256 = 256;
 			// width scales by the aspect.
 			float h = (float)( Math.Tan( (float)( Math.PI / 180d * 45d ) ) * 256d );
 			float w = h * GraphicsMgr.ASPECT;
 
-			Near.FromNormalAndPosition( E + d, o );
-			Far.FromNormalAndPosition( E + d2, -o );
+			Near.FromNormalAndPosition( eye + d, dir );
+			Far.FromNormalAndPosition( eye + d2, -dir );
 
 			// towards the left of the screen there should be more tiles, so take -d3
 			// to calculate farthest left config, then rotate that normal by 90 deg
 			// towards the bottom of the screen to calculate the normal (up/down).
-			Left.FromNormalAndPosition( E, Vector3.Cross( d - d3 * w, dir ) );
+			Left.FromNormalAndPosition( eye, Vector3.Cross( d - d3 * w, up ) );
 
 			// this ist the same as for left/right, the only difference is we must
 			// change the relative positionings (switch position of right and left)
-			Right.FromNormalAndPosition( E, Vector3.Cross( dir, d + d3 * w ) );
-			Top.FromNormalAndPosition( E, Vector3.Cross( d + dir * h, d3 ) );
-			Bottom.FromNormalAndPosition( E, Vector3.Cross( d3, d - dir * h ) );
+			Right.FromNormalAndPosition( eye, Vector3.Cross( up, d + d3 * w ) );
+			Top.FromNormalAndPosition( eye, Vector3.Cross( d + up * h, d3 ) );
+			Bottom.FromNormalAndPosition( eye, Vector3.Cross( d3, d - up * h ) );
 		}
 
 		public bool ContainsPoint( Vector3 v ) {

@@ -75,7 +75,7 @@ public class Rect : IBounding, IEnumerable<Vector2>
 	public IEnumerator<Vector2> GetEnumerator()
 	{
 		for( int i = 0; i < EDGES; ++i )
-			yield return GetEgde( i );
+			yield return GetEdge( i );
 	}
 	
 	System.Collections.IEnumerator
@@ -88,7 +88,7 @@ public class Rect : IBounding, IEnumerable<Vector2>
 	/// Corners in order: min/min, max/min, min/max, max/max. Any other index yields the zero
 	/// vector.
 	/// </summary>
-	public Vector2 GetEgde( int i )
+	public Vector2 GetEdge( int i )
 	{
 		switch( i ) {
 			case 0: return new Vector2( MinX, MinY );

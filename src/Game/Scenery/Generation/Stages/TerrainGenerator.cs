@@ -16,7 +16,7 @@ namespace SollaLin.Game.Scenery.Generation.Stages
 
             System.Random rnd = new System.Random(seed);
 
-            w.WaterLevel = (ushort)(ushort.MaxValue / 3); // ~ (1/3) of system depth
+            w.WaterLevel = ushort.MaxValue / 3; // ~ (1/3) of system depth
 
             TerrainTile flatTile = new TerrainTile();
             // 3 * 0x1000 = 12288 height units above water, so untouched ground starts dry.
@@ -75,7 +75,7 @@ namespace SollaLin.Game.Scenery.Generation.Stages
         {
             Log.Debug("** Creating Terrain...");
 
-            int submapWidth = w.WaterLevel;
+            int waterLevel = w.WaterLevel;
             for (int y = 0; y < w.Tiles; y++)
             {
                 for (int x = 0; x < w.Tiles; x++)
@@ -88,11 +88,11 @@ namespace SollaLin.Game.Scenery.Generation.Stages
 
                     // Below water is underwater sand, a band of 2048 above it is shore, and high
                     // ground that is steep or very high is rock.
-                    if (tileHeight < submapWidth)
+                    if (tileHeight < waterLevel)
                         tile.Terrain = eTerrain.Sand_Underwater;
-                    else if (tileHeight < submapWidth + 2048)
+                    else if (tileHeight < waterLevel + 2048)
                         tile.Terrain = eTerrain._STEPSIZE;
-                    else if (tileHeight > submapWidth + 5120 && tileRelief + (tileHeight - submapWidth) / 0x100 > 170)
+                    else if (tileHeight > waterLevel + 5120 && tileRelief + (tileHeight - waterLevel) / 0x100 > 170)
                         tile.Terrain = eTerrain.Rock;
                     else
                         tile.Terrain = eTerrain.Grass;
@@ -156,12 +156,12 @@ namespace SollaLin.Game.Scenery.Generation.Stages
             {
                 for (int j = 0; j < w.Tiles; j++)
                 {
-                    int absi = System.Math.Abs(j - w.Tiles/2);
-                    int absj = System.Math.Abs(i - w.Tiles / 2);
+                    int absj = System.Math.Abs(j - w.Tiles/2);
+                    int absi = System.Math.Abs(i - w.Tiles / 2);
                     // Scaled by 1.3, a tile about 0.75 of the way from centre to edge already
                     // reaches the 0.98 cap.
-                    float perc0 = absi * 2f / w.Tiles * 1.3f;
-                    float perc1 = absj * 2f / w.Tiles * 1.3f;
+                    float perc0 = absj * 2f / w.Tiles * 1.3f;
+                    float perc1 = absi * 2f / w.Tiles * 1.3f;
                     float greatestperc = System.Math.Max(perc0, perc1); // furthest from center 
                     if (greatestperc > 0.98f) { greatestperc = 0.98f; }
 
