@@ -106,10 +106,10 @@ namespace SollaLin.Core
 			// Offsets assume OpenTK's contiguous numbering, so Key.A maps to 'a' and Key.Number0
 			// to '0'.
 			if ( k >= Key.A && k <= Key.Z )
-				return (char)( (int)k - 83 + 'a' );
+				return (char)( k - Key.A + 'a' );
 
 			if ( k >= Key.Number0 && k <= Key.Number9 )
-				return (char)( (int)k - 109 + '0' );
+				return (char)( k - Key.Number0 + '0' );
 
 			switch ( k ) {
 				case Key.Space:
@@ -131,7 +131,7 @@ namespace SollaLin.Core
 					return '/';
 
 				case Key.BackSlash:
-					return (char)92;
+					return '\\';
 
 				case Key.Tab:
 					return '\t';

@@ -71,8 +71,8 @@ namespace SollaLin.Game
         {
             // Shifts space coordinates by half of World.Space and divides by 256, so one world
             // unit spans 256 space units. With Space 65536, X = 0 gives (0 + 32768) / 256 = 128.
-            float x = (space.X + World.Space / 2f) / 256f;
-            float y = (space.Y + World.Space / 2f) / 256f;
+            float x = (space.X + World.Space / 2f) / World.SUBMAP_DIST;
+            float y = (space.Y + World.Space / 2f) / World.SUBMAP_DIST;
 
             return new Vector2(x, y);
         }
@@ -122,13 +122,13 @@ namespace SollaLin.Game
                 GL.Color4(Color.FromArgb(128, Color.Blue));
                 GL.Begin(BeginMode.Quads);
                 GL.TexCoord2(0, 0);
-                GL.Vertex2(-262144, -262144);
+                GL.Vertex2(-World.WATERPLANE_SIZE, -World.WATERPLANE_SIZE);
                 GL.TexCoord2(16, 0);
-                GL.Vertex2( 262144, -262144);
+                GL.Vertex2( World.WATERPLANE_SIZE, -World.WATERPLANE_SIZE);
                 GL.TexCoord2(16, 16);
-                GL.Vertex2( 262144,  262144);
+                GL.Vertex2( World.WATERPLANE_SIZE,  World.WATERPLANE_SIZE);
                 GL.TexCoord2(0, 16);
-                GL.Vertex2(-262144,  262144);
+                GL.Vertex2(-World.WATERPLANE_SIZE,  World.WATERPLANE_SIZE);
                 GL.End();
                 m_WaterPlane.EndBuffering();
 

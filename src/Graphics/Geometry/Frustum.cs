@@ -57,7 +57,7 @@ namespace SollaLin.Graphics.Geometry
 
 			// Near plane sits 256 units ahead of the eye and far plane 229376 units ahead.
 			Vector3 d = dir * 256f;
-			Vector3 d2 = dir * 229376f;
+			Vector3 d2 = dir * Game.Scenery.World.VISIBILITY_DISTANCE;
 			Vector3 d3 = Vector3.Cross( dir, up );
 
 			// Half-height of the near rectangle at a 45 degree half-angle: tan(45°)·256 = 256;

@@ -91,7 +91,7 @@ namespace SollaLin.Game.Scenery.Generation.Stages
                     if (tileHeight < waterLevel)
                         tile.Terrain = eTerrain.Sand_Underwater;
                     else if (tileHeight < waterLevel + 2048)
-                        tile.Terrain = eTerrain._STEPSIZE;
+                        tile.Terrain = eTerrain.Sand;
                     else if (tileHeight > waterLevel + 5120 && tileRelief + (tileHeight - waterLevel) / 0x100 > 170)
                         tile.Terrain = eTerrain.Rock;
                     else
