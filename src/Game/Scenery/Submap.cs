@@ -202,21 +202,15 @@ namespace SollaLin.Game.Scenery
     {
       Log.Message("Creating Heightmaps...");
       // Level i has scale 2^i. Level 7 has scale 128, so one cell covers a whole 128-tile submap.
-      Datamap[] hmaps = new Datamap[8];
+      Datamap[] hmaps = new Datamap[World.SUBMAP_LOD_STEPS];
       for (int i = 0; i < hmaps.Length; i++)
         hmaps[i] = (i == 0) ? new Datamap(w) : hmaps[i - 1].Simplify();
 
-      Task fix = null;
-
       for (int i = 1; i <= 5; i++)
-      {
-        if (fix == null)
-          fix = new Task(delegate { hmaps[0].SmoothColors(); });
-        TaskMgr.AddTask(fix);
-      }
+        TaskMgr.AddTask(delegate { hmaps[0].SmoothColors(); });
 
       // Submaps are 128 tiles square. Any tiles past the last multiple of 128 get no submap.
-      SubmapCount = w.Tiles/128;
+      SubmapCount = w.Tiles/World.SUBMAP_TILES;
       Log.Message("Creating Submaps (count={0}*{0})", SubmapCount);
       m_Stripe = new Submap[SubmapCount * SubmapCount];
 
@@ -267,11 +261,11 @@ namespace SollaLin.Game.Scenery
           if (lod < 0)
             lod = 0;
 
-          // This equals lod. Levels 8 and above are skipped because only eight meshes exist per
-          // submap.
-          int step = (lod * 8) / 8;
+          // As many steps as visible submaps, so this equals lod. Levels 8 and above are skipped
+          // because only eight meshes exist per submap.
+          int step = (lod * World.SUBMAP_LOD_STEPS) / World.SUBMAP_VISIBLE_DISTANCE;
 
-          if (step >= 8)
+          if (step >= World.SUBMAP_LOD_STEPS)
             continue;
 
           Submap sub = Get(x, y);
@@ -297,8 +291,8 @@ namespace SollaLin.Game.Scenery
     /// </summary>
     public static void FindSubmap(float worldX, float worldY, out int x, out int y)
     {
-      x = (int) (worldX/128);
-      y = (int) (worldY/128);
+      x = (int) (worldX/World.SUBMAP_TILES);
+      y = (int) (worldY/World.SUBMAP_TILES);
     }
 
     private static Submap Get(int x, int y)
@@ -322,30 +316,19 @@ namespace SollaLin.Game.Scenery
     private Submap(int mx, int my, Datamap[] hmaps)
     {
       // load terrain
-      Task task = null;
-      Task task2 = null;
-
-      m_LODs = new IRenderable[8];
+      m_LODs = new IRenderable[World.SUBMAP_LOD_STEPS];
 
       m_SubmapX = mx;
       m_SubmapY = my;
 
-      if (task == null)
-      {
-        task = new Task(delegate { LoadLODs(hmaps); });
-      }
-      TaskMgr.AddTaskGL(task);
+      TaskMgr.AddTaskGL(delegate { LoadLODs(hmaps); });
 
-      if (task2 == null)
-      {
-        task2 = new Task(delegate { LoadTextures(hmaps[0]); });
-      }
-      TaskMgr.AddTask(task2);
+      TaskMgr.AddTask(delegate { LoadTextures(hmaps[0]); });
     }
 
     private void LoadLODs(Datamap[] hmaps)
     {
-      for (int lod = 0; lod < 8; lod++)
+      for (int lod = 0; lod < World.SUBMAP_LOD_STEPS; lod++)
         m_LODs[lod] = GenerateMesh(m_SubmapX, m_SubmapY, lod, hmaps[lod]);
     }
 
@@ -354,7 +337,7 @@ namespace SollaLin.Game.Scenery
       int lodScale = map.Scale;
       // The mesh covers one extra cell on each side, so neighbouring submaps overlap. The edge
       // loops below trim that border where it would go off the map.
-      int scaledSubSize = 128/lodScale;
+      int scaledSubSize = World.SUBMAP_TILES/lodScale;
 
       int scWidth = scaledSubSize + 2;
       int scHeight = scaledSubSize + 2;
@@ -404,14 +387,14 @@ namespace SollaLin.Game.Scenery
           {
             // Heights are lowered by the level index, so coarser meshes sit slightly under finer
             // ones.
-            mb.AddV(x*256*lodScale, y*256*lodScale, map.GetH(x, y) - lod);
+            mb.AddV(x*World.SUBMAP_DIST*lodScale, y*World.SUBMAP_DIST*lodScale, map.GetH(x, y) - lod);
             mb.AddT(MathUtil.clamp1((x - left) / (float) (right - left)), MathUtil.clamp1((y - top) / (float) (bottom - top)));
 
             // The normal comes from central height differences. GetH clamps, so edge cells reuse
             // their own height on the missing side.
             float hdX = map.GetH(x - 1, y) - map.GetH(x + 1, y);
             float hdY = map.GetH(x, y - 1) - map.GetH(x, y + 1);
-            float hdZ = 256*lodScale;
+            float hdZ = World.SUBMAP_DIST*lodScale;
 
             mb.Normals.Add(OpenTK.Vector3.Normalize(new OpenTK.Vector3(hdX, hdY, hdZ)));
 
@@ -444,19 +427,19 @@ namespace SollaLin.Game.Scenery
     {
       // The extra pixels on each side come from neighbouring submaps, so the scaled texture blends
       // across submap seams.
-      var source = new Bitmap(128 + 3, 128 + 3, PixelFormat.Format32bppArgb);
+      var source = new Bitmap(World.SUBMAP_TILES + 3, World.SUBMAP_TILES + 3, PixelFormat.Format32bppArgb);
       using (var map = new FastMap(source))
       {
-        for (int y = 0; y < 128 + 3; y++)
+        for (int y = 0; y < World.SUBMAP_TILES + 3; y++)
         {
-          for (int x = 0; x < 128 + 3; x++)
+          for (int x = 0; x < World.SUBMAP_TILES + 3; x++)
           {
-            Color tile = data.GetC(m_SubmapX*128 + x - 1, m_SubmapY*128 + y - 1);
+            Color tile = data.GetC(m_SubmapX*World.SUBMAP_TILES + x - 1, m_SubmapY*World.SUBMAP_TILES + y - 1);
             map.Set(x, y, tile);
           }
         }
       }
-      var rescale = new Bitmap(source, 128, 128);
+      var rescale = new Bitmap(source, World.SUBMAP_TEXTURE, World.SUBMAP_TEXTURE);
       source.Dispose();
 
       TaskMgr.AddTaskGL(new Task(delegate { m_Texture = new Texture(rescale, TextureWrapMode.ClampToEdge); }));
