@@ -62,10 +62,7 @@ namespace SollaLin.Core
 			// A kind that the data or mod directory does not hold adds no files from there.
 			string data = DATA_DIR + Path.DirectorySeparatorChar + dir, mod = Mod + Path.DirectorySeparatorChar + dir;
 			foreach (var file in Arrays.Join(Directory.Exists(data) ? Directory.GetFiles(data, "*", SearchOption.AllDirectories) : new string[0], Directory.Exists(mod) ? Directory.GetFiles(mod, "*", SearchOption.AllDirectories) : new string[0]))
-			{
-				var file1 = file;
-				yield return Path.GetFileName(file1);
-			}
+				yield return Path.GetFileName(file);
 		}
 
 		public static IEnumerable<string> GetFilesSorted(string dir)

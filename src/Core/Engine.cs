@@ -163,11 +163,9 @@ namespace SollaLin.Core
             {
                 foreach (ArgAttribute attr in fi.GetCustomAttributes(typeof(ArgAttribute), true))
                 {
-                    string tmp = attr.Aliases[0];
                     // With a single alias the join covers zero items and yields an empty column.
-                    string tmp2 = string.Join(", ", attr.Aliases, 1, attr.Aliases.Length - 1);
-                    string tmp3 = attr.Description;
-                    Console.WriteLine(tmp.PadRight(24) + tmp2.PadRight(16) + tmp3);
+                    string aliases = string.Join(", ", attr.Aliases, 1, attr.Aliases.Length - 1);
+                    Console.WriteLine(attr.Aliases[0].PadRight(24) + aliases.PadRight(16) + attr.Description);
                 }
             }
         }

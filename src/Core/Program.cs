@@ -11,8 +11,8 @@ namespace SollaLin.Core
 		{
 			// Both handlers route to FatalException, so crashes on any thread or inside a Forms
 			// message loop are logged before the process dies.
-			AppDomain.CurrentDomain.UnhandledException += new System.UnhandledExceptionEventHandler((sender, e) => { FatalException(e.ExceptionObject); });
-			System.Windows.Forms.Application.ThreadException += new ThreadExceptionEventHandler((sender, e) => { FatalException(e.Exception); });
+			AppDomain.CurrentDomain.UnhandledException += (sender, e) => FatalException(e.ExceptionObject);
+			System.Windows.Forms.Application.ThreadException += (sender, e) => FatalException(e.Exception);
 			
 			try
 			{

@@ -36,11 +36,11 @@ namespace SollaLin.Core
 
             public static ushort avg(params ushort[] numbers)
             {
-                long tmp = 0;
+                long sum = 0;
                 foreach (ushort num in numbers)
-                    tmp += num;
+                    sum += num;
                 // An empty argument list divides by zero and throws.
-                return (ushort)(tmp / numbers.Length);
+                return (ushort)(sum / numbers.Length);
             }
 
             public static System.Drawing.Color avg(params System.Drawing.Color[] colors)

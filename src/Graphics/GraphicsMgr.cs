@@ -147,7 +147,7 @@ namespace SollaLin.Graphics
             GL.MatrixMode(MatrixMode.Projection);
             // 90 degree vertical field of view; the aspect ratio divides by Height, so a zero
             // height gives an infinite ratio.
-            Matrix4 projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, ((float)Width / (float)Height), NEAR_PLANE, FAR_PLANE);
+            Matrix4 projection = Matrix4.CreatePerspectiveFieldOfView(MathHelper.PiOver2, ASPECT, NEAR_PLANE, FAR_PLANE);
             GL.LoadMatrix(ref projection);
             GL.MatrixMode(MatrixMode.Modelview);
 

@@ -35,30 +35,24 @@ namespace SollaLin.Scenery
         {
             Ticks += ticks;
             long time = Ticks / 10000;
-            int sec = (int)(time % 60);
-            Second = sec;
+            Second = (int)(time % 60);
 
             time /= 60;
-            int min = (int)(time % 60);
-            Minute = min;
+            Minute = (int)(time % 60);
 
             time /= 60;
-            int hour = (int)(time % 24);
-            Hour = hour;
+            Hour = (int)(time % 24);
 
             time /= 24;
-            int day = (int)(time % 30) + 1;
-            Day = day;
+            Day = (int)(time % 30) + 1;
 
             time /= 30;
-            int mon = (int)(time % 12) + 1;
-            Month = mon;
+            Month = (int)(time % 12) + 1;
             // Three months a season: months 1..3 give 0 and 10..12 give 3.
-            Season = (eSeason)((mon - 1) / 3);
+            Season = (eSeason)((Month - 1) / 3);
 
             time /= 12;
-            int year = (int)time;
-            Year = year;
+            Year = (int)time;
         }
     }
 }

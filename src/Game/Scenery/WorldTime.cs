@@ -36,26 +36,20 @@ namespace SollaLin.Game.Scenery
         {
             Ticks += ticks;
             long seconds = Ticks/10000;
-            int sec = (int)(seconds%60);
-            Second = sec;
+            Second = (int)(seconds%60);
             seconds /= 60;
-            int min = (int)(seconds%60);
-            Minute = min;
+            Minute = (int)(seconds%60);
             seconds /= 60;
-            int hour = (int)(seconds%24);
-            Hour = hour;
+            Hour = (int)(seconds%24);
             seconds /= 24;
             // Day and month are 1-based, so the first day of the year is day 1 of month 1.
-            int day = (int)(seconds%30 + 1);
-            Day = day;
+            Day = (int)(seconds%30 + 1);
             seconds /= 30;
-            int mon = (int)(seconds%12 + 1);
-            Month = mon;
+            Month = (int)(seconds%12 + 1);
             // Three months a season: months 1 to 3 are season 0, 10 to 12 season 3.
-            Season = (eSeason) ((mon - 1)/3);
+            Season = (eSeason) ((Month - 1)/3);
             seconds /= 12;
-            int ye = (int)seconds;
-            Year = ye;
+            Year = (int)seconds;
         }
     }
 }

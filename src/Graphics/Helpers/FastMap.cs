@@ -54,8 +54,7 @@ namespace SollaLin.Graphics.Helpers
             unsafe
             {
                 byte* ptr = (byte*)m_Data.Scan0 + x*4 + y*m_Data.Stride;
-                Color col = Color.FromArgb(*(ptr+3), *(ptr+2), *(ptr+1), *ptr);
-                return col;
+                return Color.FromArgb(*(ptr+3), *(ptr+2), *(ptr+1), *ptr);
             }
         }
     }

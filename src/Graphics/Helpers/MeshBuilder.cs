@@ -59,9 +59,8 @@ namespace SollaLin.Graphics.Helpers
             GL.Begin(VertexType);
             // Each index is looked up in every non-empty stream, so those streams must be at least
             // as long as the highest index used.
-            foreach (var index in Indices)
+            foreach (int i in Indices)
             {
-                int i = index;
                 if (TexCoords.Count > 0)
                     GL.TexCoord2(TexCoords[i]);
                 if (Colors.Count > 0)

@@ -1,7 +1,6 @@
 using SollaLin.Core;
 
 using ObjectList = System.Collections.Generic.Dictionary<string, SollaLin.Graphics.Models.Model>;
-using Task = SollaLin.Core.TaskMgr.Task;
 
 namespace SollaLin.Graphics.Models
 {
@@ -29,8 +28,6 @@ namespace SollaLin.Graphics.Models
     {
       try
       {
-        Task gltask = null;
-
         if (m_Models.ContainsKey(name))
           return m_Models[name];
         string ext = System.IO.Path.GetExtension(name);
@@ -44,9 +41,7 @@ namespace SollaLin.Graphics.Models
         }
         catch (OpenTK.Graphics.GraphicsContextException)
         {
-          if (gltask == null)
-            gltask = new Task(delegate { m_Models.Add(name, m_Extensions[ext].Load(name)); });
-          TaskMgr.AddTaskGL(gltask);
+          TaskMgr.AddTaskGL(delegate { m_Models.Add(name, m_Extensions[ext].Load(name)); });
           TaskMgr.BlockGL();
         }
 

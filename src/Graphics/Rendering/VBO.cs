@@ -81,7 +81,7 @@ namespace SollaLin.Graphics.Rendering
 
       // The buffer is allocated empty first and then filled section by section at the offsets
       // computed above.
-      GL.BufferData(BufferTarget.ArrayBuffer, (IntPtr) bufferSize, IntPtr.Zero, usage);;
+      GL.BufferData(BufferTarget.ArrayBuffer, (IntPtr) bufferSize, IntPtr.Zero, usage);
 
       GL.BufferSubData(BufferTarget.ArrayBuffer,
                        IntPtr.Zero,
