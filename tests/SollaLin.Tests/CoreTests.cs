@@ -22,7 +22,7 @@ namespace SollaLin.Tests
 
         static string CfgFile { get { return Application.ExecutablePath + ".cfg"; } }
 
-        // J1: an unknown option prints the options table and the process ends with code 0.
+        // An unknown option prints the options table and the process ends with code 0.
         [Fact]
         public void UnknownOptionPrintsHelpAndExits()
         {
@@ -44,7 +44,7 @@ namespace SollaLin.Tests
             Assert.False(Arguments.IsSet(Core.eArgs.SkipSettings));
         }
 
-        // J2: OK saves the edited settings, Cancel leaves the file alone.
+        // OK saves the edited settings, Cancel leaves the file alone.
         [Fact]
         public void SettingsFormSavesOnOKOnly()
         {
@@ -82,7 +82,7 @@ namespace SollaLin.Tests
             Assert.True(Settings.Current.M_DebugOutput);
         }
 
-        // J3: timestamped lines in the log file beside the exe; Lua lines are tagged.
+        // Timestamped lines in the log file beside the exe; Lua lines are tagged.
         [Fact]
         public void LogWritesTaggedTimestampedLines()
         {

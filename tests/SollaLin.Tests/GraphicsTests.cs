@@ -28,7 +28,7 @@ namespace SollaLin.Tests
             TestEnv.Game();
         }
 
-        // J4: the program as a user starts it: the window, the island in the log, Esc ends it with 0.
+        // The program as a user starts it: the window, the island in the log, Esc ends it with 0.
         [Fact]
         public void GameStartsGeneratesAndQuitsOnEscape()
         {
@@ -94,7 +94,7 @@ namespace SollaLin.Tests
             });
         }
 
-        // J4: the debug overlay is drawn over the scene only with M_DebugOutput.
+        // The debug overlay is drawn over the scene only with M_DebugOutput.
         [Fact]
         public void OverlayTextOnlyWithDebugOutput()
         {
@@ -114,7 +114,7 @@ namespace SollaLin.Tests
             }
         }
 
-        // J6: the island under the sky, seen from above and along the horizon.
+        // The island under the sky, seen from above and along the horizon.
         [Fact]
         public void SceneShowsTerrainBelowAndSkyAbove()
         {
@@ -137,7 +137,7 @@ namespace SollaLin.Tests
             }
         }
 
-        // J7: the eye stays 512 above the ground unless the camera is fixed; below the water the
+        // The eye stays 512 above the ground unless the camera is fixed; below the water the
         // screen is flagged.
         [Fact]
         public void EyeKeptAboveGroundUnlessFixed()
@@ -163,7 +163,7 @@ namespace SollaLin.Tests
             }
         }
 
-        // J7: holding the left button turns the view, D strafes, Up moves along the view, Q/E switch
+        // Holding the left button turns the view, D strafes, Up moves along the view, Q/E switch
         // the modes.
         [Fact]
         public void MouseAndKeysMoveTheCamera()
@@ -232,7 +232,7 @@ namespace SollaLin.Tests
             });
         }
 
-        // J6: the water's refraction map holds only what lies under the water: seen from above the
+        // The water's refraction map holds only what lies under the water: seen from above the
         // island's centre, the land there is clipped away and the map keeps its clear colour.
         [Fact]
         public void RefractionMapHoldsOnlyWhatIsUnderWater()

@@ -28,7 +28,7 @@ namespace SollaLin.Tests
             return ModelMgr.Load("pyramid.md2");
         }
 
-        // J9: loaded off the GL thread through the GL queue, cached by name, frames grouped into
+        // Loaded off the GL thread through the GL queue, cached by name, frames grouped into
         // animations, the bounding box over all frames.
         [Fact]
         public void MD2LoadsFromAnotherThreadIntoAnimations()

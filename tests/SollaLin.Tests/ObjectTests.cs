@@ -44,7 +44,7 @@ namespace SollaLin.Tests
             return false;
         }
 
-        // J10: objects made and spawned from Lua stand on the ground, sit in the world's tree and
+        // Objects made and spawned from Lua stand on the ground, sit in the world's tree and
         // move in it when relocated.
         [Fact]
         public void SpawnedObjectsStandOnTheGroundAndMoveInTheTree()
@@ -77,7 +77,7 @@ namespace SollaLin.Tests
             Assert.True(InView(mover, new Vector3(6000, -9000, mover.Position.Z + 500)));
         }
 
-        // J10: a dynamic object with a hooked tick walks at random over the ground and plays its
+        // A dynamic object with a hooked tick walks at random over the ground and plays its
         // first animation, at its model's size; a script's own tick handler is called instead.
         [Fact]
         public void HookedDynamicWalksAndAnimates()
@@ -125,7 +125,7 @@ namespace SollaLin.Tests
             Assert.Equal(m_World.WaterLevel, floating.Position.Z);
         }
 
-        // J10: the player is not drawn, walks over the ground with W/A/S/D and carries the camera.
+        // The player is not drawn, walks over the ground with W/A/S/D and carries the camera.
         [Fact]
         public void PlayerWalksWithTheCamera()
         {

@@ -39,7 +39,7 @@ namespace SollaLin.Tests
             return TestEnv.Lua(() => ScriptMgr.Interface[name]);
         }
 
-        // J8: a script calls the engine functions; its game hook ticks on the game thread until
+        // A script calls the engine functions; its game hook ticks on the game thread until
         // it is unhooked.
         [Fact]
         public void ScriptsCallEngineFunctionsAndHookTheGame()
@@ -114,7 +114,7 @@ namespace SollaLin.Tests
             Assert.Equal("Unknown command: nope", ScriptMgr.GetDescription("nope"));
         }
 
-        // J8: key events reach the Lua handlers on the game thread: all shared handlers, or only
+        // Key events reach the Lua handlers on the game thread: all shared handlers, or only
         // the exclusive one while it is hooked; characters follow the German layout.
         [Fact]
         public void KeysReachSharedOrExclusiveHandlers()

@@ -21,7 +21,7 @@ namespace SollaLin.Tests
             TestEnv.Engine();
         }
 
-        // J5: a seeded island, sunk at its edges, with kinds by height and relief.
+        // A seeded island, sunk at its edges, with kinds by height and relief.
         [Fact]
         public void GeneratorBuildsTheSameIslandForTheSameSeed()
         {
@@ -71,7 +71,7 @@ namespace SollaLin.Tests
             Assert.Contains(eTerrain.Grass, seen);
         }
 
-        // J5: loaded into the game, 8 levels of detail and a texture for every submap.
+        // Loaded into the game, 8 levels of detail and a texture for every submap.
         [Fact]
         public void LoadedWorldHasSubmapsWithAllLevelsOfDetail()
         {
