@@ -239,12 +239,12 @@ namespace SollaLin.Game.Scenery
       if (m_ShaderTerrain == null || m_Stripe == null)
         return;
 
-      int x_half, y_half;
-      FindSubmap(worldx, worldy, out x_half, out y_half);
+      int viewerX, viewerY;
+      FindSubmap(worldx, worldy, out viewerX, out viewerY);
 
-      GraphicsMgr.DebugString += "SMap(" + x_half + "," + y_half + ") ";
+      GraphicsMgr.DebugString += "SMap(" + viewerX + "," + viewerY + ") ";
 
-      int l = 0;
+      int drawn = 0;
 
       m_ShaderTerrain.Begin();
       if (!m_ShaderTerrain.Empty)
@@ -256,7 +256,7 @@ namespace SollaLin.Game.Scenery
         {
           // Submaps within one step of the viewer's submap use full detail, and the level rises
           // with distance.
-          int lod = MathUtil.dist(x, y, x_half, y_half) - 1;
+          int lod = MathUtil.dist(x, y, viewerX, viewerY) - 1;
 
           if (lod < 0)
             lod = 0;
@@ -275,7 +275,7 @@ namespace SollaLin.Game.Scenery
 
           sub.Render(step);
 
-          l++;
+          drawn++;
         }
       }
 
@@ -283,7 +283,7 @@ namespace SollaLin.Game.Scenery
         m_Filters.End();
       m_ShaderTerrain.End();
 
-      GraphicsMgr.DebugString += "SMaps(" + l + ") ";
+      GraphicsMgr.DebugString += "SMaps(" + drawn + ") ";
     }
 
     /// <summary>
